@@ -1,0 +1,58 @@
+using System;
+using System.Windows.Forms;
+using System.Drawing;
+
+namespace telmeren.Ikelo.Forms
+{
+    /// <summary>
+    /// Rescales a layout made for one screen resolution to another, using one ratio for both axes
+    /// so shapes and fonts keep their proportions.
+    /// </summary>
+    public class ControlScaler
+    {
+        private Size originalResolution;
+        private Size newResolution;
+        private double ratio;
+
+        public ControlScaler(Size originalResolution, Size newResolution)
+        {
+            this.originalResolution = originalResolution;
+            this.newResolution = newResolution;
+
+            double rw = (double)newResolution.Width / (double)originalResolution.Width;
+            double rh = (double)newResolution.Height / (double)originalResolution.Height;
+            // Takes the axis ratio closest to 1. For example, 1920x1080 to 1280x1024 gives rw
+            // 0.667 and rh 0.948, so 0.948 is used.
+            ratio = System.Math.Abs(rw - 1) < System.Math.Abs(rh - 1) ? rw : rh;
+
+        }
+
+        public void Scale(Control c, bool recursive = true)
+        {
+            c.Width = (int)(ratio * c.Width);
+            c.Height = (int)(ratio * c.Height);
+
+            // The top control's offset from the old screen centre is scaled, then placed relative
+            // to the new screen centre.
+            c.Left = (int)((c.Left - originalResolution.Width / 2) * ratio + newResolution.Width / 2);
+            c.Top = (int)((c.Top - originalResolution.Height / 2) * ratio + newResolution.Height / 2);
+
+            c.Font = new Font(c.Font.Name, (float)(ratio) * c.Font.SizeInPoints, c.Font.Style);
+
+            if (recursive)
+            {
+                // Children are positioned relative to their parent, so they are scaled from the
+                // origin. Only direct children are handled.
+                foreach (Control c1 in c.Controls)
+                {
+                    c1.Width = (int)(c1.Width * ratio);
+                    c1.Height = (int)(c1.Height * ratio);
+                    c1.Left = (int)(c1.Left * ratio);
+                    c1.Top = (int)(c1.Top * ratio);
+
+                    c1.Font = new Font(c1.Font.Name, (float)( ratio) * c1.Font.SizeInPoints, c1.Font.Style);
+                }
+            }
+        }
+    }
+}

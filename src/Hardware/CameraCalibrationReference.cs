@@ -1,0 +1,52 @@
+using System.Drawing;
+using System.IO;
+
+namespace telmeren.Ikelo.Hardware;
+
+public class CameraCalibrationReference
+{
+    private string path;
+    private Point center;
+    private Bitmap logo;
+
+    /// <summary>
+    /// Setting the path loads the logo at once; any failure to read it leaves Logo null instead of
+    /// throwing.
+    /// </summary>
+    public string Path
+    {
+        get => path;
+        set
+        {
+            path = value;
+            try
+            {
+                Bitmap b = null;
+                // The stream is closed right after decoding, so the file stays unlocked.
+                using (var input = new FileStream(path, FileMode.Open, FileAccess.Read))
+                {
+                    b = (Bitmap)Image.FromStream(input);
+                }
+                logo = b;
+            }
+            catch
+            {
+                logo = null;
+            }
+        }
+    }
+
+    public Point Center { get => center; set => center = value; }
+
+    public Bitmap Logo => logo;
+
+    public CameraCalibrationReference()
+    {
+    }
+
+    public CameraCalibrationReference(string path, Point center)
+    {
+        Path = path;
+        this.center = center;
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Xml.Linq;
+using NLog;
+
+namespace telmeren.Ikelo.Hardware
+{
+    /// <summary>
+    /// Drives the rLeaf through a serial Arduino link at 9600 baud.
+    /// </summary>
+    public class rLeafSerial : rLeaf
+    {
+        private telmeren.rLeaf.Serial.rLeaf hanbai;
+
+        private readonly byte port;
+
+        public rLeafSerial(byte port)
+        {
+            this.port = port;
+        }
+
+        public override void StartConnection()
+        {
+            // Restarting releases the previous device and unhooks its handler, so one target can
+            // never raise the event twice.
+            if (hanbai != null)
+            {
+                hanbai.TargetReached -= Hanbai_TargetReached;
+                hanbai.Dispose();
+                hanbai = null;
+            }
+
+            // Port 0 means no device. IsConnected then stays false and SendNewTargets does
+            // nothing.
+            if (port != 0)
+            {
+                hanbai = new telmeren.rLeaf.Serial.rLeaf(new telmeren.Hardware.Serial.Arduino(port, 9600));
+                hanbai.TargetReached += Hanbai_TargetReached;
+            }
+        }
+
+        public byte Port => port;
+
+        protected void Hanbai_TargetReached(object sender, EventArgs e)
+        {
+            logger.Info("Target reached");
+            OnTargetReached();
+        }
+
+        public override bool IsConnected => hanbai != null && hanbai.IsConnencted;
+
+        /// <summary>
+        /// Leaves port at 0, so StartConnection never creates a device.
+        /// </summary>
+        public rLeafSerial() { }
+
+        public override void SendNewTargets(telmeren.rLeaf.Serial.MotorValues targets)
+        {
+            // Targets are dropped without error until StartConnection has created a device.
+            if (hanbai != null)
+            {
+                logger.Info("rLeaf - Send new Targets");
+                hanbai.Targets = targets;
+            }
+        }
+
+        public override void Dispose()
+        {
+            if (hanbai != null)
+                hanbai.Dispose();
+        }
+
+        internal override XElement SaveToXml()
+        {
+            return new XElement("rLeaf",
+                new XAttribute("Type", "SERIAL"),
+                new XAttribute("Port", Port));
+        }
+
+        public override void SetPreset(Presets preset)
+        {
+            // Same mapping as the MQTT rig. Unknown presets fall back to 50.
+            byte p = 50;
+            switch (preset)
+            {
+                case Presets.Soft:
+                    p = 10;
+                    break;
+                case Presets.Medium:
+                    p = 50;
+                    break;
+                case Presets.Firm:
+                    p = 90;
+                    break;
+            }
+
+            SendNewTargets(new telmeren.rLeaf.Serial.MotorValues(p));
+        }
+
+        /// <summary>
+        /// Retrieves a list of all available serial ports
+        /// </summary>
+        /// <returns>An array of Arduinoobjects polulated with name (Arduino.Name) and COM port (Arduino.Port)</returns>
+        public static telmeren.Hardware.Serial.Arduino[] ListAvailable()
+        {
+            return telmeren.rLeaf.Serial.rLeaf.ListAll();
+        }
+
+        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+    }
+}
