@@ -76,7 +76,7 @@ namespace telmeren.Ikelo
 
         public RelaySwitch RelaySwitch { get; set; }
 
-        public rLeaf rLeaf { get; set; }
+        public Hardware.rLeaf rLeaf { get; set; }
 
         public Boolean PerformCameraCalibration { get; set; }
 

@@ -151,7 +151,7 @@ namespace telmeren.Ikelo.Controls
         /// created, including the time of day.
         /// </summary>
         public DateTime DateFilterMin = DateTime.Now.AddYears(-1);
-        Gender.Values genderFilter = Ikelo.Data.Gender.Values.genderALL;
+        Gender.Values genderFilter = Data.Gender.Values.genderALL;
 
         public Measurement SelectedMeasurement
         {
@@ -163,7 +163,7 @@ namespace telmeren.Ikelo.Controls
                     return null;
                     try
                     {
-                        Measurement retVal = new Ikelo.Data.Measurement(((Ikelo.Data.Measurement.Info)this.listView.SelectedItems[0].Tag).FileName);
+                        Measurement retVal = new Data.Measurement(((Data.Measurement.Info)this.listView.SelectedItems[0].Tag).FileName);
                         return retVal;
                     }
                     catch
@@ -381,7 +381,7 @@ namespace telmeren.Ikelo.Controls
                 return;
             // Deletes only after the user confirms. The row is not removed here; only
             // list_MeasurementDeleted removes rows.
-            if (Prompt.Show(Ikelo.Properties.Resources.ErrorDeleteFile, PromptButton.YesNo) == DialogResult.Yes)
+            if (Prompt.Show(Properties.Resources.ErrorDeleteFile, PromptButton.YesNo) == DialogResult.Yes)
             {
                 Measurement.Info mInfo = (Measurement.Info)listView.SelectedItems[0].Tag;
                 list.Delete(mInfo);

@@ -29,7 +29,7 @@ namespace telmeren.Ikelo.Controls
             int columns = 2;
             // Rows needed for two columns, rounded up. For example, 5 values give 3 rows. Only the
             // CheckBox case uses it.
-            int rows = (int)Math.Ceiling(q.Values.Length / (double)columns);
+            int rows = (int)System.Math.Ceiling(q.Values.Length / (double)columns);
 
             TableLayoutPanel t = new TableLayoutPanel();
             t.AutoSize = true;
@@ -78,7 +78,7 @@ namespace telmeren.Ikelo.Controls
                     var answers = q.Answer.Split('|');
                     foreach (var s in q.Values)
                     {
-                        var c = new CheckBox();
+                        var c = new System.Windows.Forms.CheckBox();
                         c.Text = s;
                         c.Margin = new Padding(3, 0, 0, 0);
                         c.Padding = new Padding(0);
@@ -100,7 +100,7 @@ namespace telmeren.Ikelo.Controls
         /// </summary>
         private void R_CheckedChanged1(object sender, EventArgs e)
         {
-            var c = sender as CheckBox;
+            var c = sender as System.Windows.Forms.CheckBox;
             var tags = new List<string>(question.Answer.Split('|'));
 
             if (c.Checked == true)

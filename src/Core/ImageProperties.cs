@@ -128,7 +128,7 @@ namespace telmeren.Ikelo.Core
                 // The value is median - 10 * stddev, clamped to 35..45. For example, median 120
                 // and stddev 5 give 70, which is capped to 45; median 100 and stddev 8 give 20,
                 // which is raised to 35.
-                return Math.Min((byte)Math.Max(h.Median - 10 * h.StdDev, 35), (byte)45);
+                return System.Math.Min((byte)System.Math.Max(h.Median - 10 * h.StdDev, 35), (byte)45);
             }
         }
         public byte BinaryMedianSize
@@ -231,7 +231,7 @@ namespace telmeren.Ikelo.Core
                 return;
 
             var crop = new Crop(new Rectangle(mCenter.X - mWidth / 2, mCenter.Y - mHeight / 2, mWidth, mHeight));
-            var statistics = new ImageStatisticsHSL(crop.Apply(mImage));
+            var statistics = new AForge.Imaging.ImageStatisticsHSL(crop.Apply(mImage));
 
             mHue = statistics.Hue;
             mSat = statistics.Saturation;
@@ -244,11 +244,11 @@ namespace telmeren.Ikelo.Core
             // The half-width is max(40, factor * min(stddev, 8)). The stddev cap of 8 with the
             // default factor 8 gives at most 64. For example, median 30 and stddev 5 give 30±40,
             // i.e. -10..70. The bounds are not wrapped into 0..359 here.
-            mHueThreshold = new AForge.IntRange((int)(Hue.Median - Math.Max(40, FactorHueMin * Math.Min(Hue.StdDev, 8))), (int)(Hue.Median + Math.Max(40, FactorHueMax * Math.Min(Hue.StdDev, 8))));
+            mHueThreshold = new AForge.IntRange((int)(Hue.Median - System.Math.Max(40, FactorHueMin * System.Math.Min(Hue.StdDev, 8))), (int)(Hue.Median + System.Math.Max(40, FactorHueMax * System.Math.Min(Hue.StdDev, 8))));
             // Saturation and luminance limits are just the factors clamped to 0..1; they do not
             // depend on the statistics.
-            mSatThreshold = new AForge.Range((float)Math.Max(FactorSatMin, 0), (float)Math.Min(FactorSatMax, 1));
-            mLumThreshold = new AForge.Range((float)Math.Max(FactorLumMin, 0), (float)Math.Min(FactorLumMax, 1));
+            mSatThreshold = new AForge.Range((float)System.Math.Max(FactorSatMin, 0), (float)System.Math.Min(FactorSatMax, 1));
+            mLumThreshold = new AForge.Range((float)System.Math.Max(FactorLumMin, 0), (float)System.Math.Min(FactorLumMax, 1));
         }
 
     }

@@ -183,7 +183,7 @@ namespace telmeren.Ikelo.Core
         /// </summary>
         private bool ProcessExe(LabviewCoreInput input)
         {
-            var pathResult = Path.GetFullPath(input.Result, workingDir);
+            var pathResult = Path.GetFullPath(Path.Combine(workingDir, input.Result));
             File.Delete(pathResult);
             ProcessStartInfo start = new ProcessStartInfo();
 

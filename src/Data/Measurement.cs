@@ -127,12 +127,12 @@ namespace telmeren.Ikelo.Data
         /// <summary>
         /// Logger
         /// </summary>
-        private static Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
         /// <summary>
         /// Folder where measurements are stored
         /// </summary>
-        public static string DataFolder = Properties.Settings.Default.DataFolder;
+        public static string DataFolder = Settings.Default.DataFolder;
 
         /// <summary>
         /// Flag that tells if we changed any data
@@ -717,20 +717,20 @@ namespace telmeren.Ikelo.Data
 
             // Set to a full path instead of leaving it empty, so CalibrationFile never tries to
             // extract from a nonexistent archive.
-            calibrationFile = Path.Combine(Properties.Settings.Default.SettingsFolder, configXml.CalibrationPath);
+            calibrationFile = Path.Combine(Settings.Default.SettingsFolder, configXml.CalibrationPath);
 
             // load masks
-            if (File.Exists(Path.Combine(Properties.Settings.Default.SettingsFolder, configXml.MaskLeftPath)))
+            if (File.Exists(Path.Combine(Settings.Default.SettingsFolder, configXml.MaskLeftPath)))
             {
                 // Masks are loaded only if their files exist. A missing mask stays null and is
                 // left out of the archive on save.
-                cameraLeftMask = new Bitmap(Path.Combine(Properties.Settings.Default.SettingsFolder, configXml.MaskLeftPath));
+                cameraLeftMask = new Bitmap(Path.Combine(Settings.Default.SettingsFolder, configXml.MaskLeftPath));
 
             }
 
-            if (File.Exists(Path.Combine(Properties.Settings.Default.SettingsFolder, configXml.MaskRightPath)))
+            if (File.Exists(Path.Combine(Settings.Default.SettingsFolder, configXml.MaskRightPath)))
             {
-                cameraRightMask = new Bitmap(Path.Combine(Properties.Settings.Default.SettingsFolder, configXml.MaskRightPath));
+                cameraRightMask = new Bitmap(Path.Combine(Settings.Default.SettingsFolder, configXml.MaskRightPath));
             }
 
         }

@@ -42,7 +42,7 @@ namespace telmeren.Ikelo.Data
         #endregion
 
         #region Private data
-        private static Logger nLogger = LogManager.GetCurrentClassLogger();
+        private static NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
         private bool showErrors = true;
         #endregion
@@ -210,10 +210,10 @@ namespace telmeren.Ikelo.Data
         /// <param name="DateBirth">Part of the client birth date</param>
         /// <param name="gender">Client gender</param>
         /// <returns>A MeasurementList with all the elements that include the searching string</returns>
-        public MeasurementList Filter(string Name, string Address, string DateBirth, Core.Gender.Values gender = Core.Gender.Values.genderALL)
+        public MeasurementList Filter(string Name, string Address, string DateBirth, Gender.Values gender = Gender.Values.genderALL)
         {
             // if no search request return the existing object
-            if (Name == "" && Address == "" && DateBirth == "" && gender == Core.Gender.Values.genderALL)
+            if (Name == "" && Address == "" && DateBirth == "" && gender == Gender.Values.genderALL)
             {
                 // Returns this list itself, not a copy, so changes to the result affect the
                 // original.
@@ -231,7 +231,7 @@ namespace telmeren.Ikelo.Data
                 if (x.Client.DateBirth.ToString().Contains(DateBirth.ToUpper()) &&
                     x.Client.AddressLine.ToUpper().Contains(Address.ToUpper()) &&
                     x.Client.Name.ToUpper().Contains(Name.ToUpper()) &&
-                    ((gender == Core.Gender.Values.genderALL) || (x.Client.Gender.Value == gender)))
+                    ((gender == Gender.Values.genderALL) || (x.Client.Gender.Value == gender)))
                 {
                     ml.Add(x);
                 }

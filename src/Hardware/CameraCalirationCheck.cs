@@ -74,7 +74,7 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
             // has been read once after Check.
             dl = Geometry.Distance(config.CameraCalibrationReferenceLeft.Center, coordL);
             dr = Geometry.Distance(config.CameraCalibrationReferenceRight.Center, coordR);
-            return Math.Min(((rl >= 0.50) ? 1 : 0.8) * Normalize(dl, HalveIndexCalibValue), ((rr >= 0.50) ? 1 : 0.8) * Normalize(dr, HalveIndexCalibValue));
+            return System.Math.Min(((rl >= 0.50) ? 1 : 0.8) * Normalize(dl, HalveIndexCalibValue), ((rr >= 0.50) ? 1 : 0.8) * Normalize(dr, HalveIndexCalibValue));
         }
     }
 
@@ -89,7 +89,7 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
             if (config.PerformCameraCalibration)
                 return (int)(Normalize(DaysSinceLastCalibration, HalveIndexDaysValue) * CamCalibValue * 100);
             else
-                return (int)Math.Min(100, Normalize(DaysSinceLastCalibration + new Random(DateTime.Now.Millisecond).Next(-30, 30), HalveIndexDaysValue) * 100);
+                return (int)System.Math.Min(100, Normalize(DaysSinceLastCalibration + new Random(DateTime.Now.Millisecond).Next(-30, 30), HalveIndexDaysValue) * 100);
         }
     }
 
@@ -180,7 +180,7 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
     /// <summary>
     /// Inverse hyperbolic sine, written out by hand.
     /// </summary>
-    private double ASinH(double x) => Math.Log(x + Math.Sqrt(x * x + 1));
+    private double ASinH(double x) => System.Math.Log(x + System.Math.Sqrt(x * x + 1));
     /// <summary>
     /// Gives 1 at d = 0, 0.5 at d = HalveIndexValue, and keeps falling past that; a negative d
     /// gives more than 1. Example with h = 20: at d = 10, (asinh 10 + asinh 20) / (2·asinh 20) ≈

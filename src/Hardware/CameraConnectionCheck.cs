@@ -11,7 +11,7 @@ namespace telmeren.Ikelo.Hardware;
 /// </summary>
 public class CameraConnectionCheck
 {
-    private static Logger nLogger = LogManager.GetCurrentClassLogger();
+    private static NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
     private Camera camLeft;
     private Camera camRight;
     private RelaySwitch relaySwitch;

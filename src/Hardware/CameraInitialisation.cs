@@ -15,7 +15,7 @@ public class WrongNumberCamerasConnectedException(string message) : Exception(me
 
 public class CameraInitialisation
 {
-    protected static Logger nLogger = LogManager.GetCurrentClassLogger();
+    protected static NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
 
     protected VideoSourceControl camLeft;
     protected VideoSourceControl camRight;

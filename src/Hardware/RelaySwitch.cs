@@ -12,7 +12,7 @@ namespace telmeren.Ikelo.Hardware;
 /// </summary>
 public class RelaySwitch
 {
-    private static readonly Logger nLogger = LogManager.GetCurrentClassLogger();
+    private static readonly NLog.Logger nLogger = LogManager.GetCurrentClassLogger();
     private LabjackU3 daq;
     private int ch;
     public int Channel

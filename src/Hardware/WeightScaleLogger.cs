@@ -8,14 +8,14 @@ namespace telmeren.Ikelo.Hardware
     public class WeightScaleLogger
     {
         private WeightScale ws;
-        private Logger logger;
-        private Timer timer;
+        private NLog.Logger logger;
+        private System.Timers.Timer timer;
         public int Interval = 60000;
 
         /// <summary>
         /// Logs once right away. Any failure is caught and logged, not thrown.
         /// </summary>
-        public WeightScaleLogger(WeightScale ws, Logger logger)
+        public WeightScaleLogger(WeightScale ws, NLog.Logger logger)
         {
             this.ws = ws;
             this.logger = logger;
@@ -25,7 +25,7 @@ namespace telmeren.Ikelo.Hardware
 
             // Interval is read only here. Changing the field after construction has no effect. The
             // default 60000 ms is one minute.
-            timer = new Timer(Interval);
+            timer = new System.Timers.Timer(Interval);
             timer.Elapsed += Timer_Elapsed;
             timer.Start();
         }

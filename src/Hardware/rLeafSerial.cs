@@ -105,6 +105,6 @@ namespace telmeren.Ikelo.Hardware
             return telmeren.rLeaf.Serial.rLeaf.ListAll();
         }
 
-        private static readonly Logger logger = LogManager.GetCurrentClassLogger();
+        private static readonly NLog.Logger logger = LogManager.GetCurrentClassLogger();
     }
 }
