@@ -129,7 +129,7 @@ namespace telmeren.IO
 
         public static string Get(string basePath)
         {
-            string path = Path.Combine(basePath, Path.GetRandomFileName());
+            string path = Path.Combine(basePath.Replace('\\', Path.DirectorySeparatorChar), Path.GetRandomFileName());
             Directory.CreateDirectory(path);
             return path;
         }

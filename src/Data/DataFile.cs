@@ -78,7 +78,7 @@ namespace telmeren.Ikelo.Data
                 CultureInfo.NumberFormat.NumberGroupSeparator = ",";
             }
             else
-                CultureInfo = System.Globalization.CultureInfo.InvariantCulture;
+                CultureInfo = (System.Globalization.CultureInfo)System.Globalization.CultureInfo.InvariantCulture.Clone();
 
             // Explicit separator attributes override whatever culture was chosen above, so they
             // are applied last.

@@ -972,49 +972,49 @@ namespace telmeren.Ikelo.Data
 
                 if (cameraLeftMask != null)
                 {
-                    cameraLeftMask.Save(extractToFolder + "\\MaskLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    cameraLeftMask.Save(Path.Combine(extractToFolder, "MaskLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.UpdateFile(extractToFolder + "\\MaskLeft.bmp", "\\");
                 }
 
                 if (cameraRightMask != null)
                 {
-                    cameraRightMask.Save(extractToFolder + "\\MaskRight.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    cameraRightMask.Save(Path.Combine(extractToFolder, "MaskRight.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.UpdateFile(extractToFolder + "\\MaskRight.bmp", "\\");
                 }
 
                 if (imageFrontLeft != null)
                 {
-                    imageFrontLeft.Save(extractToFolder + "\\ImageFrontLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageFrontLeft.Save(Path.Combine(extractToFolder, "ImageFrontLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.UpdateFile(extractToFolder + "\\ImageFrontLeft.bmp", "\\");
                 }
 
                 if (imageFrontRight != null)
                 {
-                    imageFrontRight.Save(extractToFolder + "\\ImageFrontRight.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageFrontRight.Save(Path.Combine(extractToFolder, "ImageFrontRight.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.UpdateFile(extractToFolder + "\\ImageFrontRight.bmp", "\\");
                 }
 
                 if (imageSideLeft != null)
                 {
-                    imageSideLeft.Save(extractToFolder + "\\ImageSideLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageSideLeft.Save(Path.Combine(extractToFolder, "ImageSideLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.UpdateFile(extractToFolder + "\\ImageSideLeft.bmp", "\\");
                 }
 
                 if (imageFrontLeftEdge != null)
                 {
-                    imageFrontLeftEdge.Save(extractToFolder + "\\ImageFrontLeftEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageFrontLeftEdge.Save(Path.Combine(extractToFolder, "ImageFrontLeftEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.UpdateFile(extractToFolder + "\\ImageFrontLeftEdge.png", "\\");
                 }
 
                 if (imageFrontRightEdge != null)
                 {
-                    imageFrontRightEdge.Save(extractToFolder + "\\ImageFrontRightEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageFrontRightEdge.Save(Path.Combine(extractToFolder, "ImageFrontRightEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.UpdateFile(extractToFolder + "\\ImageFrontRightEdge.png", "\\");
                 }
 
                 if (imageSideLeftEdge != null)
                 {
-                    imageSideLeftEdge.Save(extractToFolder + "\\ImageSideLeftEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageSideLeftEdge.Save(Path.Combine(extractToFolder, "ImageSideLeftEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.UpdateFile(extractToFolder + "\\ImageSideLeftEdge.png", "\\");
                 }
 
@@ -1070,7 +1070,7 @@ namespace telmeren.Ikelo.Data
                 {
                     try
                     {
-                        cameraLeftMask.Save(extractToFolder + "\\MaskLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                        cameraLeftMask.Save(Path.Combine(extractToFolder, "MaskLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                         zip.AddFile(extractToFolder + "\\MaskLeft.bmp", "\\");
                     }
                     catch (Exception x)
@@ -1083,7 +1083,7 @@ namespace telmeren.Ikelo.Data
                 {
                     try
                     {
-                        cameraRightMask.Save(extractToFolder + "\\MaskRight.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                        cameraRightMask.Save(Path.Combine(extractToFolder, "MaskRight.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                         zip.AddFile(extractToFolder + "\\MaskRight.bmp", "\\");
                     }
                     catch(Exception x)
@@ -1094,37 +1094,37 @@ namespace telmeren.Ikelo.Data
 
                 if (imageFrontLeft != null)
                 {
-                    imageFrontLeft.Save(extractToFolder + "\\ImageFrontLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageFrontLeft.Save(Path.Combine(extractToFolder, "ImageFrontLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.AddFile(extractToFolder + "\\ImageFrontLeft.bmp", "\\");
                 }
 
                 if (imageFrontRight != null)
                 {
-                    imageFrontRight.Save(extractToFolder + "\\ImageFrontRight.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageFrontRight.Save(Path.Combine(extractToFolder, "ImageFrontRight.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.AddFile(extractToFolder + "\\ImageFrontRight.bmp", "\\");
                 }
 
                 if (imageSideLeft != null)
                 {
-                    imageSideLeft.Save(extractToFolder + "\\ImageSideLeft.bmp", System.Drawing.Imaging.ImageFormat.Bmp);
+                    imageSideLeft.Save(Path.Combine(extractToFolder, "ImageSideLeft.bmp"), System.Drawing.Imaging.ImageFormat.Bmp);
                     zip.AddFile(extractToFolder + "\\ImageSideLeft.bmp", "\\");
                 }
 
                 if (imageFrontLeftEdge != null)
                 {
-                    imageFrontLeftEdge.Save(extractToFolder + "\\ImageFrontLeftEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageFrontLeftEdge.Save(Path.Combine(extractToFolder, "ImageFrontLeftEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.AddFile(extractToFolder + "\\ImageFrontLeftEdge.png", "\\");
                 }
 
                 if (imageFrontRightEdge != null)
                 {
-                    imageFrontRightEdge.Save(extractToFolder + "\\ImageFrontRightEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageFrontRightEdge.Save(Path.Combine(extractToFolder, "ImageFrontRightEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.AddFile(extractToFolder + "\\ImageFrontRightEdge.png", "\\");
                 }
 
                 if (imageSideLeftEdge != null)
                 {
-                    imageSideLeftEdge.Save(extractToFolder + "\\ImageSideLeftEdge.png", System.Drawing.Imaging.ImageFormat.Png);
+                    imageSideLeftEdge.Save(Path.Combine(extractToFolder, "ImageSideLeftEdge.png"), System.Drawing.Imaging.ImageFormat.Png);
                     zip.AddFile(extractToFolder + "\\ImageSideLeftEdge.png", "\\");
                 }
 

@@ -60,7 +60,7 @@ namespace telmeren.Ikelo.Data
         /// <summary>
         /// Should measurements with errors be displayed in the list
         /// </summary>
-        public bool ShowErrors { get; set; }
+        public bool ShowErrors { get => showErrors; set => showErrors = value; }
 
         /// <summary>
         /// Reads all measurements from a path into the list

@@ -28,11 +28,23 @@ public class TestSettings : Settings
         {
             if (defaultInstance is not TestSettings)
                 defaultInstance = new TestSettings();
+            Core.LabviewProcessing.PathExe = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Labview", "ImageProcessing", "Ikelo.LabVIEW.ImageProcessing.exe");
             foreach (var name in new[] { "config.xml", "calibration.cal" })
                 File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, name), Path.Combine(Default.SettingsFolder, name), true);
             Ikelo.Config = Default.Config;
             return Default;
         }
+    }
+
+    /// <summary>
+    /// A bitmap of one colour.
+    /// </summary>
+    public static Bitmap Solid(int width, int height, Color color)
+    {
+        var b = new Bitmap(width, height, System.Drawing.Imaging.PixelFormat.Format24bppRgb);
+        using (var g = Graphics.FromImage(b))
+            g.Clear(color);
+        return b;
     }
 
     /// <summary>
