@@ -53,13 +53,15 @@ namespace telmeren.Ikelo.Core
 
                     for (int y = 0; y < height; y++)
                     {
+                        // Three bytes a pixel: the first (blue) stands for the pixel, which is
+                        // the grey value of a grey image.
                         for (int x = 0; x < width; x++)
                         {
                             res[y * width + x] = (byte)*ptrSrc;
-                            ptrSrc++;
+                            ptrSrc += 3;
                         }
 
-                        ptrSrc += srcData.Stride - srcData.Width;
+                        ptrSrc += srcData.Stride - 3 * srcData.Width;
                     }
 
                     src.UnlockBits(srcData);
@@ -116,9 +118,9 @@ namespace telmeren.Ikelo.Core
                         for (int x = 0; x < width; x++)
                         {
                             res[y, x] = (byte)*ptrSrc;
-                            ptrSrc++;
+                            ptrSrc += 3;
                         }
-                        ptrSrc += srcData.Stride - srcData.Width;
+                        ptrSrc += srcData.Stride - 3 * srcData.Width;
                     }
                     src.UnlockBits(srcData);
                     return res;

@@ -2,7 +2,7 @@
 // (Ikelo.LabVIEW.ImageProcessing.exe); the real program is not available here.
 // It reads input.json from the LabView folder, measures the dark silhouette (pixels darker than
 // mid-grey) of the front and side images, writes the result file that input.json names and then
-// waits until it is stopped.
+// waits until it is stopped. A missing file, or an image without a silhouette, gives an Error.
 using System.Drawing;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -23,18 +23,21 @@ else
 {
     var front = Silhouette.Read(Path.Combine(workingDir, (string)input["FrontLeft"]));
     var side = Silhouette.Read(Path.Combine(workingDir, (string)input["SideLeft"]));
-    result = new
-    {
-        Shoulder = front.Level(0.82),
-        Sternum = front.Level(0.72),
-        Waist = front.Level(0.62),
-        Hip = front.Level(0.52),
-        Buttocks = front.Level(0.48),
-        Kyphosis = 0.0,
-        Lordosis = 0.0,
-        PolyFront = front.Polynome(),
-        PolySide = side.Polynome()
-    };
+    if (front.Height == 0 || side.Height == 0)
+        result = new { Error = new { status = "error", code = "1", source = "no silhouette found" } };
+    else
+        result = new
+        {
+            Shoulder = front.Level(0.82),
+            Sternum = front.Level(0.72),
+            Waist = front.Level(0.62),
+            Hip = front.Level(0.52),
+            Buttocks = front.Level(0.48),
+            Kyphosis = 0.0,
+            Lordosis = 0.0,
+            PolyFront = front.Polynome(),
+            PolySide = side.Polynome()
+        };
 }
 File.WriteAllText(resultPath, JsonConvert.SerializeObject(result, Formatting.Indented));
 
