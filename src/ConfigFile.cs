@@ -1296,6 +1296,10 @@ namespace telmeren.Ikelo
 
             #endregion
 
+            kbElementXml = xDoc.Element("config").Element("CameraProperties");
+            if (kbElementXml != null)
+                CameraProperties = CameraProperties.ParseFromXml(kbElementXml);
+
         }
 
         #endregion protected virtual void ParseInnerXml_v1(XDocument xDoc)
@@ -1460,6 +1464,9 @@ namespace telmeren.Ikelo
             {
                 UpdateElement(fooRoot, RelaySwitch.SaveToXml());
             }
+
+            if (CameraProperties != null)
+                UpdateElement(fooRoot, CameraProperties.SaveToXml());
 
             // rLeaf
 

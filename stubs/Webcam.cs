@@ -117,7 +117,7 @@ namespace telmeren.Hardware.Webcam
         {
             if (!IsConnected(DevicePath))
                 throw new InvalidOperationException("Camera " + DevicePath + " is not connected");
-            var frame = new Bitmap(FrameSize.Width, FrameSize.Height, PixelFormat.Format24bppRgb);
+            var frame = new Bitmap(FrameSize.Width, FrameSize.Height);
             float gain = VideoProcessingSettings.Gain.Value / 50f;
             using (var source = new Bitmap(DeviceFile(DevicePath)))
             using (var g = Graphics.FromImage(frame))

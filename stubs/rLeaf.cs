@@ -63,8 +63,18 @@ namespace telmeren.rLeaf.Serial
 
     public class rLeaf : IDisposable
     {
+        private static readonly Dictionary<byte, MotorValues> reached = new();
         private readonly Arduino arduino;
         private MotorValues targets;
+
+        /// <summary>
+        /// The last targets that reached the module on a port, null when none did.
+        /// </summary>
+        public static MotorValues TargetsAt(byte port)
+        {
+            lock (reached)
+                return reached.TryGetValue(port, out var t) ? t : null;
+        }
 
         public event EventHandler TargetReached;
 
@@ -84,8 +94,11 @@ namespace telmeren.rLeaf.Serial
             set
             {
                 targets = value;
-                if (IsConnencted)
-                    TargetReached?.Invoke(this, EventArgs.Empty);
+                if (!IsConnencted)
+                    return;
+                lock (reached)
+                    reached[arduino.Port] = value;
+                TargetReached?.Invoke(this, EventArgs.Empty);
             }
         }
 
@@ -118,6 +131,11 @@ namespace telmeren.rLeaf.MQTT
 
     public class rLeafMqtt
     {
+        /// <summary>
+        /// Every module connection made, as a broker would see them.
+        /// </summary>
+        public static List<rLeafMqtt> Connections { get; } = new();
+
         public event EventHandler<StatusEventArgs> TargetReached;
 
         public string User { get; private set; }
@@ -140,6 +158,8 @@ namespace telmeren.rLeaf.MQTT
             ClientID = clientID;
             Password = password;
             IsConnectedToMQTT = IsConnectedToRLeaf = true;
+            lock (Connections)
+                Connections.Add(this);
             return true;
         }
 
