@@ -79,6 +79,8 @@ namespace telmeren.Ikelo
             // to the new one.
             var rule = new LoggingRule("*", logLevel, LogManager.Configuration.FindTargetByName("file"));
             LogManager.Configuration.LoggingRules.Add(rule);
+            // Loggers made before the change take the new rule only when reconfigured.
+            LogManager.ReconfigExistingLoggers();
             nLogger.Info("Log level set to {0}", logLevel);
         }
     }
