@@ -111,25 +111,6 @@ public class RelayAndScaleTests
         public void SetRemark(string txt, Color color) { }
     }
 
-    /// <summary>
-    /// Answers the next Prompt that opens with the named button, after running before.
-    /// </summary>
-    private static System.Windows.Forms.Timer Answer(string button, Action before = null)
-    {
-        var timer = new System.Windows.Forms.Timer { Interval = 100 };
-        timer.Tick += (s, e) =>
-        {
-            var prompt = System.Windows.Forms.Application.OpenForms.OfType<Prompt>().FirstOrDefault(p => p.Visible);
-            if (prompt == null)
-                return;
-            timer.Stop();
-            before?.Invoke();
-            ((System.Windows.Forms.Button)prompt.Controls[button]).PerformClick();
-        };
-        timer.Start();
-        return timer;
-    }
-
     [Fact]
     public void WeightScaleResetZeroesAnEmptyScaleAndAsksWhenSomeoneIsOnIt()
     {
@@ -145,12 +126,12 @@ public class RelayAndScaleTests
 
         // Someone on the scale: No gives up, Yes measures again once the scale is cleared.
         Rig.Set("STANDIN_SCALE_VOLTAGE", "0.2");
-        using (Answer("btnNo"))
+        using (Ui.Answer("btnNo"))
             Assert.False(new WeightScaleReset(scale).Go());
         Assert.Equal(-5, scale.Offset, 9);
         Assert.Equal(new[] { false }, splash.TopMost);
 
-        using (Answer("btnYes", () => Rig.Set("STANDIN_SCALE_VOLTAGE", "0.02")))
+        using (Ui.Answer("btnYes", () => Rig.Set("STANDIN_SCALE_VOLTAGE", "0.02")))
             Assert.True(new WeightScaleReset(scale).Go());
         Assert.Equal(-10, scale.Offset, 9);
 
