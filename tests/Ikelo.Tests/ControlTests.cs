@@ -191,20 +191,11 @@ public class ControlTests
     {
         Splasher.SplashScreen = null;
         Splasher.TopMostValue = true;
-        var splash = new RecordingSplash();
+        var splash = new Ui.RecordingSplash();
         Splasher.SplashScreen = splash;
         Splasher.TopMostValue = true;
         Splasher.TopMostValue = false;
         Assert.Equal(new[] { true, false }, splash.TopMost);
         Splasher.SplashScreen = null;
-    }
-
-    private class RecordingSplash : ISplashScreen
-    {
-        public List<bool> TopMost { get; } = new();
-        public void SetID(string id) { }
-        public void SetTopMostValue(bool topMost) => TopMost.Add(topMost);
-        public void SetCalibrationDays(int days) { }
-        public void SetRemark(string txt, Color color) { }
     }
 }

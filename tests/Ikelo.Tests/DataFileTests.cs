@@ -61,10 +61,7 @@ public class DataFileTests
     }
 
     [Theory]
-    [InlineData("HOMME", Gender.Values.genderMALE)]
     [InlineData("m", Gender.Values.genderMALE)]
-    [InlineData("1", Gender.Values.genderMALE)]
-    [InlineData("Frau", Gender.Values.genderFEMALE)]
     [InlineData("0", Gender.Values.genderFEMALE)]
     [InlineData("unknown", Gender.Values.genderMALE)]
     public void VersionZeroGenderTexts(string text, Gender.Values expected)

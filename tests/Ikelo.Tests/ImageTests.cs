@@ -108,9 +108,9 @@ public class ImageTests
     [Fact]
     public void ImageProcessingFillsTheBodyDimensionsAndEdges()
     {
-        Assert.True(LabviewProcessing.CheckStatus());
         // Front: 30 wide over the upper 40 rows, 10 wide over the lower 40.
         var m = Silhouettes(Drawing(60, 100, new Rectangle(10, 10, 30, 40), new Rectangle(20, 50, 10, 40)));
+        Assert.True(LabviewProcessing.CheckStatus());
         int before = Directory.GetDirectories(Settings.Default.LabViewFolder).Length;
 
         var processing = new LabviewProcessing(m);

@@ -102,21 +102,12 @@ public class RelayAndScaleTests
         Assert.StartsWith("Error|problem", memory.Logs.Last());
     }
 
-    private class Splash : ISplashScreen
-    {
-        public List<bool> TopMost { get; } = new();
-        public void SetID(string id) { }
-        public void SetTopMostValue(bool topMost) => TopMost.Add(topMost);
-        public void SetCalibrationDays(int days) { }
-        public void SetRemark(string txt, Color color) { }
-    }
-
     [Fact]
     public void WeightScaleResetZeroesAnEmptyScaleAndAsksWhenSomeoneIsOnIt()
     {
         using var rig = new Rig();
         var scale = Settings.Default.Config.WeightScale;
-        var splash = new Splash();
+        var splash = new Ui.RecordingSplash();
         Splasher.SplashScreen = splash;
 
         Rig.Set("STANDIN_SCALE_VOLTAGE", "0.01");

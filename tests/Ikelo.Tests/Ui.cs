@@ -72,4 +72,16 @@ public static class Ui
         timer.Start();
         return timer;
     }
+
+    /// <summary>
+    /// A splash screen that records the top-most values it is given.
+    /// </summary>
+    public class RecordingSplash : ISplashScreen
+    {
+        public List<bool> TopMost { get; } = new();
+        public void SetID(string id) { }
+        public void SetTopMostValue(bool topMost) => TopMost.Add(topMost);
+        public void SetCalibrationDays(int days) { }
+        public void SetRemark(string txt, Color color) { }
+    }
 }
