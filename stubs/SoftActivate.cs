@@ -2,7 +2,6 @@
 // The licence check stays in force: without the vendor's library no key can be verified, so
 // IsKeyValid always answers false. The hardware id is computed from this machine.
 using System.Security.Cryptography;
-using System.Text;
 
 namespace SoftActivate.Licensing
 {

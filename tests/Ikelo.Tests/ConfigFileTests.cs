@@ -12,11 +12,14 @@ public class ConfigFileTests
         return new ConfigFile(path);
     }
 
-    private static string Shipped(Func<XElement, object> change)
+    /// <summary>
+    /// The shipped config.xml, changed and loaded from a folder of its own.
+    /// </summary>
+    internal static ConfigFile Shipped(Action<XElement> change)
     {
         var x = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml"));
         change(x.Root);
-        return x.ToString();
+        return Load(x.ToString());
     }
 
     [Fact]
@@ -55,7 +58,7 @@ public class ConfigFileTests
     [Fact]
     public void SaveWritesWhatLoadReadsBack()
     {
-        var config = Load(Shipped(r => r));
+        var config = Shipped(r => { });
         config.IkeloID = 42;
         config.Demo = true;
         config.WeightScale.Offset = -3.5;
@@ -125,17 +128,17 @@ public class ConfigFileTests
     [Fact]
     public void ReaderErrorPaths()
     {
-        Assert.Throws<ParseException>(() => Load(Shipped(r => { r.Element("ProductID").Value = "x"; return r; })));
-        Assert.Throws<ParseException>(() => Load(Shipped(r => { r.Element("ProductionDate").Value = "x"; return r; })));
-        Assert.Throws<ParseException>(() => Load(Shipped(r => { r.Element("Cameras").Attribute("Contrast").Remove(); return r; })));
-        Assert.Throws<ArgumentException>(() => Load(Shipped(r => { r.Add(new XElement("MeasurementType", "Dress")); r.Element("MeasurementType").Remove(); return r; })));
+        Assert.Throws<ParseException>(() => Shipped(r => { r.Element("ProductID").Value = "x"; }));
+        Assert.Throws<ParseException>(() => Shipped(r => { r.Element("ProductionDate").Value = "x"; }));
+        Assert.Throws<ParseException>(() => Shipped(r => { r.Element("Cameras").Attribute("Contrast").Remove(); }));
+        Assert.Throws<ArgumentException>(() => Shipped(r => { r.Add(new XElement("MeasurementType", "Dress")); r.Element("MeasurementType").Remove(); }));
         // A missing filter block fails the whole load.
-        Assert.Throws<NullReferenceException>(() => Load(Shipped(r => { r.Element("ImageProcessing").Element("FilterRight").Remove(); return r; })));
+        Assert.Throws<NullReferenceException>(() => Shipped(r => { r.Element("ImageProcessing").Element("FilterRight").Remove(); }));
         // An unreadable calibration date is taken from the calibration path.
-        var config = Load(Shipped(r => { r.Element("CalibrationDate").Value = "x"; r.Element("LabviewProcessing").Element("Calibration").Value = "Calibrate_20230415.cal"; return r; }));
+        var config = Shipped(r => { r.Element("CalibrationDate").Value = "x"; r.Element("LabviewProcessing").Element("Calibration").Value = "Calibrate_20230415.cal"; });
         Assert.Equal(new DateTime(2023, 4, 15), config.CalibrationDate);
         // An absent ProductID keeps the id and leaves the licence key unread.
-        config = Load(Shipped(r => { r.Element("ProductID").Remove(); r.Element("LicenseKey").Value = "K"; return r; }));
+        config = Shipped(r => { r.Element("ProductID").Remove(); r.Element("LicenseKey").Value = "K"; });
         Assert.Equal(0, config.IkeloID);
         Assert.Null(config.LicenseKey);
     }
@@ -143,7 +146,7 @@ public class ConfigFileTests
     [Fact]
     public void SaveFailureGivesConfigException()
     {
-        var config = Load(Shipped(r => r));
+        var config = Shipped(r => { });
         Directory.Delete(Path.GetDirectoryName(config.FileName), true);
         Assert.Throws<ConfigException>(() => config.Save());
     }

@@ -51,25 +51,16 @@ public class RelayAndScaleTests
         Assert.Equal(3, relay.Channel);
         Assert.Throws<Exception>(() => RelaySwitch.ParseXml(XElement.Parse("<RelaySwitch Serial=\"-1\" Channel=\"1\" />")));
 
-        ConfigFile Load(Action<XElement> change)
-        {
-            var x = XDocument.Load(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "config.xml"));
-            change(x.Root);
-            string path = Path.Combine(TestSettings.NewFolder(), "config.xml");
-            x.Save(path);
-            return new ConfigFile(path);
-        }
-
         // A broken element: the Cameras ResetSwitch, else the channel opposite the scale's.
-        Assert.Equal(6, Load(r => { r.Element("RelaySwitch").SetAttributeValue("Serial", "x"); r.Element("Cameras").SetAttributeValue("ResetSwitch", "6"); }).RelaySwitch.Channel);
-        var broken = Load(r => r.Element("RelaySwitch").SetAttributeValue("Serial", "-1"));
+        Assert.Equal(6, ConfigFileTests.Shipped(r => { r.Element("RelaySwitch").SetAttributeValue("Serial", "x"); r.Element("Cameras").SetAttributeValue("ResetSwitch", "6"); }).RelaySwitch.Channel);
+        var broken = ConfigFileTests.Shipped(r => r.Element("RelaySwitch").SetAttributeValue("Serial", "-1"));
         Assert.Equal(0, broken.RelaySwitch.Channel);
         Assert.Equal("1", broken.RelaySwitch.SerialNumber);
-        Assert.Equal(4, Load(r => { r.Element("RelaySwitch").SetAttributeValue("Serial", "x"); r.Element("WeightScale").Element("Channel").Value = "0"; }).RelaySwitch.Channel);
+        Assert.Equal(4, ConfigFileTests.Shipped(r => { r.Element("RelaySwitch").SetAttributeValue("Serial", "x"); r.Element("WeightScale").Element("Channel").Value = "0"; }).RelaySwitch.Channel);
         // An absent element: built from ResetSwitch, left unset without it, none above 255.
-        Assert.Equal(9, Load(r => { r.Element("RelaySwitch").Remove(); r.Element("Cameras").SetAttributeValue("ResetSwitch", "9"); }).RelaySwitch.Channel);
-        Assert.Null(Load(r => r.Element("RelaySwitch").Remove()).RelaySwitch);
-        Assert.Null(Load(r => { r.Element("RelaySwitch").Remove(); r.Element("Cameras").SetAttributeValue("ResetSwitch", "300"); }).RelaySwitch);
+        Assert.Equal(9, ConfigFileTests.Shipped(r => { r.Element("RelaySwitch").Remove(); r.Element("Cameras").SetAttributeValue("ResetSwitch", "9"); }).RelaySwitch.Channel);
+        Assert.Null(ConfigFileTests.Shipped(r => r.Element("RelaySwitch").Remove()).RelaySwitch);
+        Assert.Null(ConfigFileTests.Shipped(r => { r.Element("RelaySwitch").Remove(); r.Element("Cameras").SetAttributeValue("ResetSwitch", "300"); }).RelaySwitch);
     }
 
     [Fact]
