@@ -819,7 +819,7 @@ namespace telmeren.Ikelo.Data
         /// </summary>
         public virtual void Save()
         {
-            dataXml.Client = Client;
+            DataFile.Client = Client;
             dataXml.Antro = BodyDimensions;
 
             if (File.Exists(FileName))

@@ -115,6 +115,7 @@ namespace telmeren.Ikelo.Data
 
             if (Contains(info))
             {
+                this[IndexOf(info)] = info;
                 OnMeasurementChanged(info);
             }
             else

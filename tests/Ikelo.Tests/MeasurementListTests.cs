@@ -64,6 +64,14 @@ public class MeasurementListTests
         Assert.Equal("Leuven", list.Single(i => i.Client.LastName == "Claes").Client.City);
         Assert.Equal(4, list.Count);
 
+        // Adding a listed measurement replaces its entry.
+        saved[1].Client.City = "Hasselt";
+        saved[1].Save();
+        list.Add(saved[1]);
+        Assert.Equal("changed Claes", events.Last());
+        Assert.Equal("Hasselt", list.Single(i => i.Client.LastName == "Claes").Client.City);
+        Assert.Single(list.Filter("", "hasselt", ""));
+
         var peeters = list.Single(i => i.Client.LastName == "Peeters");
         list.Delete(peeters);
         Assert.Equal("deleted Peeters", events.Last());

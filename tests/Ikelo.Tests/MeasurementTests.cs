@@ -76,6 +76,25 @@ public class MeasurementTests
     }
 
     [Fact]
+    public void OpenedArchiveTakesANewImageBeforeAnythingIsRead()
+    {
+        var m = Make("Jan", "Peeters");
+        m.Save();
+        using (var opened = new Measurement(m.FileName))
+        {
+            opened.ImageFrontLeftEdge = TestSettings.Solid(8, 6, Color.White);
+            opened.Save();
+        }
+        using (var again = new Measurement(m.FileName))
+        {
+            Assert.Equal(Color.White.ToArgb(), again.ImageFrontLeftEdge.GetPixel(1, 1).ToArgb());
+            Assert.Equal("Jan Peeters", again.Client.Name);
+            Assert.Equal(72.5, again.BodyDimensions.Weight);
+        }
+        m.Delete();
+    }
+
+    [Fact]
     public void NewMeasurementSavedElsewhereAndForTheSameClient()
     {
         var m = Make("", "");
