@@ -252,6 +252,12 @@ namespace telmeren.Ikelo.Controls
         {
             nLogger.Trace("Adding item to measurement list");
             Measurement.Info mInfo = e.Info;
+            // A bulk add carries no Info: all rows are rebuilt instead.
+            if (mInfo == null)
+            {
+                updateListView();
+                return;
+            }
             // Rows with errors are never added from this event.
             if (!mInfo.Errors)
             {

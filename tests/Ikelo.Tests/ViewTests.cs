@@ -29,7 +29,7 @@ public class ViewTests
     [Fact]
     public void MeasurementListViewShowsFiltersSortsAndDeletes()
     {
-        var (list, _) = Archives();
+        var (list, folder) = Archives();
         var filter = new MeasuermentFilter { Dock = DockStyle.Fill };
         using var form = Ui.Host(filter);
         filter.MeasurementList = list;
@@ -101,6 +101,12 @@ public class ViewTests
         Assert.Equal(0, view.Columns[3].Width);
         filter.IsVisibleColSex = true;
         Assert.True(filter.IsVisibleColSex);
+
+        // A bulk add carries no Info; the rows are rebuilt.
+        MeasurementTests.Make("Mia", "Wouters").SaveAs(Path.Combine(folder, "Wouters.c8z"));
+        list.Add(new[] { Measurement.GetInfo(Path.Combine(folder, "Wouters.c8z")) });
+        Assert.Contains("MIA WOUTERS", Rows(view));
+        Assert.Equal(4, view.Items.Count);
     }
 
     [Fact]
