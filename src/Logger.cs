@@ -75,8 +75,8 @@ namespace telmeren.Ikelo
         public static void SetLogLevel(LogLevel logLevel)
         {
             LogLevel = logLevel;
-            // A rule is added, not replaced, so the earlier rule with its level stays active next
-            // to the new one.
+            // The earlier rule is removed, so only the new level applies.
+            LogManager.Configuration.LoggingRules.Clear();
             var rule = new LoggingRule("*", logLevel, LogManager.Configuration.FindTargetByName("file"));
             LogManager.Configuration.LoggingRules.Add(rule);
             // Loggers made before the change take the new rule only when reconfigured.

@@ -47,6 +47,9 @@ public class LicenceLoggingSettingsTests
         log.Warn("warn before");
         Logger.SetLogLevel(LogLevel.Info);
         log.Info("info after");
+        Logger.SetLogLevel(LogLevel.Error);
+        log.Warn("warn last");
+        log.Error("error last");
         LogManager.Flush();
 
         string file = ((NLog.Targets.FileTarget)LogManager.Configuration.FindTargetByName("file")).FileName.Render(LogEventInfo.CreateNullEvent());
@@ -57,7 +60,9 @@ public class LicenceLoggingSettingsTests
         Assert.DoesNotContain("info before", text);
         Assert.Contains("warn before", text);
         Assert.Contains("info after", text);
-        Assert.Equal(LogLevel.Info, Logger.LogLevel);
+        Assert.DoesNotContain("warn last", text);
+        Assert.Contains("error last", text);
+        Assert.Equal(LogLevel.Error, Logger.LogLevel);
         LogManager.Configuration = null;
     }
 
