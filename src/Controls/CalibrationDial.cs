@@ -69,8 +69,6 @@ namespace telmeren.Ikelo.Controls {
 			float angle = this.getAngleFromValue();
 
 			Bitmap tmp = new Bitmap(this.pointer.Width, this.pointer.Height);
-			// Matching resolution keeps DrawImage from rescaling the pointer.
-			tmp.SetResolution(this.pointer.HorizontalResolution, this.pointer.VerticalResolution);
 
 			Graphics graph = Graphics.FromImage(tmp);
 
@@ -80,7 +78,9 @@ namespace telmeren.Ikelo.Controls {
 			graph.RotateTransform(angle);
 			graph.TranslateTransform(-(float)this.pointer.Width / 2, -(float)this.pointer.Height / 2);
 
-			graph.DrawImage(this.pointer, new PointF(0, 0));
+			// Drawn at its size in pixels, so DrawImage does not rescale the pointer whatever its
+			// resolution (a new Bitmap has none under Mono).
+			graph.DrawImage(this.pointer, 0, 0, this.pointer.Width, this.pointer.Height);
 
 			e.Graphics.DrawImage(this.dial, new Point(0, 0));
 			e.Graphics.DrawImage(tmp, new Point(0, 0));

@@ -81,12 +81,12 @@ namespace telmeren.Ikelo.Controls
 
             float angle = getAngleFromValue();
             Bitmap b = new Bitmap(pointer.Width, pointer.Height);
-            b.SetResolution(pointer.HorizontalResolution, pointer.VerticalResolution);
             Graphics t = Graphics.FromImage(b);
             t.TranslateTransform(pointer.Width / 2f, pointer.Height / 2f);
             t.RotateTransform(angle);
             t.TranslateTransform(-pointer.Width / 2f, -pointer.Height / 2f);
-            t.DrawImage(pointer, new PointF(0, 0));
+            // Drawn at its size in pixels, whatever its resolution.
+            t.DrawImage(pointer, 0, 0, pointer.Width, pointer.Height);
             // The dial is drawn first so the rotated pointer lands on top of it.
             e.Graphics.DrawImage(this.dial, new Point(0, 0));
             e.Graphics.DrawImage(b, new Point(0, 0));
