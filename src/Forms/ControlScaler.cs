@@ -37,8 +37,6 @@ namespace telmeren.Ikelo.Forms
             c.Left = (int)((c.Left - originalResolution.Width / 2) * ratio + newResolution.Width / 2);
             c.Top = (int)((c.Top - originalResolution.Height / 2) * ratio + newResolution.Height / 2);
 
-            c.Font = new Font(c.Font.Name, (float)(ratio) * c.Font.SizeInPoints, c.Font.Style);
-
             if (recursive)
             {
                 // Children are positioned relative to their parent, so they are scaled from the
@@ -53,6 +51,10 @@ namespace telmeren.Ikelo.Forms
                     c1.Font = new Font(c1.Font.Name, (float)( ratio) * c1.Font.SizeInPoints, c1.Font.Style);
                 }
             }
+
+            // Scaled after the children, so a child that takes its font from this control is not
+            // scaled twice.
+            c.Font = new Font(c.Font.Name, (float)(ratio) * c.Font.SizeInPoints, c.Font.Style);
         }
     }
 }

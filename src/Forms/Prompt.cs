@@ -34,12 +34,13 @@ namespace telmeren.Ikelo.Forms
         }
 
         /// <summary>
-        /// Runs whenever the label resizes. The form grows to fit the text, and the buttons sit 20
-        /// px above the bottom edge. Yes and No stand 6 px apart about the centre.
+        /// Runs whenever the label resizes. The form grows to fit the text, but is never narrower
+        /// than its MinimumSize (room for both buttons), and the buttons sit 20 px above the bottom
+        /// edge. Yes and No stand 6 px apart about the centre.
         /// </summary>
         private void info_Resize(object sender, EventArgs e)
         {
-            this.Width = lblMessage.Width + 30;
+            this.Width = System.Math.Max(lblMessage.Width + 30, MinimumSize.Width);
             this.Height = 130 + lblMessage.Height;
 
             lblMessage.Left = Width / 2 - lblMessage.Width / 2;

@@ -12,16 +12,18 @@ public class ControlTests
     [Fact]
     public void PromptShowsItsButtonsAndAnswersWithTheOneClicked()
     {
-        using (var prompt = new Prompt("Eerste regel\\nTweede regel", PromptButton.YesNo))
+        using (var prompt = new Prompt("Meting opslaan?\\nDe klant wacht.", PromptButton.YesNo))
         {
             prompt.Show();
             Ui.Pump();
             var message = Ui.Find<Label>(prompt, "lblMessage");
-            Assert.Equal("Eerste regel\nTweede regel", message.Text);
+            Assert.Equal("Meting opslaan?\nDe klant wacht.", message.Text);
             Assert.True(prompt.Controls["btnYes"].Visible);
             Assert.True(prompt.Controls["btnNo"].Visible);
             Assert.False(prompt.Controls["btnOK"].Visible);
-            Assert.Equal(message.Width + 30, prompt.Width);
+            // Both buttons lie wholly inside the form, however short the message.
+            Assert.InRange(prompt.Controls["btnNo"].Left, 0, prompt.Controls["btnYes"].Left);
+            Assert.InRange(prompt.Controls["btnYes"].Right, 0, prompt.Width);
             Assert.Equal(message.Height + 130, prompt.Height);
             Assert.True(prompt.TopMost);
         }
@@ -58,6 +60,8 @@ public class ControlTests
         Assert.Equal((int)((860 - 960) * ratio + 640), panel.Left);
         Assert.Equal((int)((490 - 540) * ratio + 512), panel.Top);
         Assert.Equal((float)(10 * ratio), panel.Font.SizeInPoints, 2);
+        // The child took its font from the panel and is scaled once.
+        Assert.Equal((float)(10 * ratio), child.Font.SizeInPoints, 2);
         Assert.Equal((int)(10 * ratio), child.Left);
         Assert.Equal((int)(30 * ratio), child.Height);
         Assert.Equal(40, grandchild.Width);
@@ -149,6 +153,20 @@ public class ControlTests
         calibration.IndexValue = 95;
         Assert.True(Ui.PumpUntil(() => !calibrationTimer.Enabled));
         Assert.Equal(95, Ui.Field(calibration, "current"));
+
+        // The needle (pointing right at 100) is painted over the face at the value's angle.
+        AssertNeedleAt(calibration, -36);
+        AssertNeedleAt(expiration, -180);
+    }
+
+    private static void AssertNeedleAt(Control dial, double angle)
+    {
+        using var bitmap = new Bitmap(128, 128);
+        using (var g = Graphics.FromImage(bitmap))
+            Ui.Raise(dial, "OnPaint", new PaintEventArgs(g, new Rectangle(0, 0, 128, 128)));
+        Color At(double a) => bitmap.GetPixel((int)(64 + 40 * System.Math.Cos(a * System.Math.PI / 180)), (int)(64 + 40 * System.Math.Sin(a * System.Math.PI / 180)));
+        Assert.True(At(angle).GetBrightness() < 0.3);
+        Assert.Equal(200, At(angle + 180).R);
     }
 
     [Fact]
