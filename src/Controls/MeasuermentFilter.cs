@@ -285,7 +285,7 @@ namespace telmeren.Ikelo.Controls
         private void updateListView()
         {
             nLogger.Trace("Updating ListView");
-            if ((list == null) || (list.Count == 0))
+            if (list == null)
             {
                 return;
             }

@@ -110,6 +110,26 @@ public class ViewTests
     }
 
     [Fact]
+    public void EmptyListShowsNoRowsAndItsFirstMeasurementChangesInPlace()
+    {
+        TestSettings.Use();
+        var filter = new MeasuermentFilter { Dock = DockStyle.Fill };
+        using var form = Ui.Host(filter);
+        var list = new MeasurementList(TestSettings.NewFolder());
+        filter.MeasurementList = list;
+        var view = Ui.Find<ListView>(filter, "listView");
+        Assert.Empty(view.Items);
+
+        using var m = MeasurementTests.Make("Lotte", "Vermeulen");
+        m.Save();
+        list.Add(m);
+        m.Client.LastName = "Peeters";
+        m.Save();
+        list.Add(m);
+        Assert.Equal(new[] { "LOTTE PEETERS" }, Rows(view));
+    }
+
+    [Fact]
     public void OutlineViewDrawsTheEdgesAndMeasuresAtTheSlider()
     {
         TestSettings.Use();
