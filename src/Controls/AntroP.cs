@@ -108,8 +108,8 @@ public class AntroP : System.Windows.Forms.UserControl
         // Width stip
         LineItem LIH = this.zedGraphFront.GraphPane.AddCurve("sliderstip", new PointPairList()
         {
-            new PointPair(CoronalEdge.PolyLine.Evaluate(-h), h),
-            new PointPair(CoronalEdge.PolyLine.Evaluate(-h), h)
+            new PointPair(-CoronalEdge.PolyLine.Evaluate(-h) / 2, h),
+            new PointPair(CoronalEdge.PolyLine.Evaluate(-h) / 2, h)
         }, Color.FromArgb(255, 171, 89), SymbolType.None);
         LIH.Line.Width = 3f;
         this.zedGraphFront.Refresh();
@@ -144,7 +144,7 @@ public class AntroP : System.Windows.Forms.UserControl
         // Slider
         LineItem LIS = this.zedGraphSide.GraphPane.AddCurve("slider", new PointPairList()
         {
-            new PointPair(this.SagittalEdge.PolyLine.Evaluate(-h), h), new PointPair(max, h)
+            new PointPair(this.SagittalEdge.PolyLine.Evaluate(-h), h), new PointPair(this.zedGraphSide.GraphPane.XAxis.Scale.Max, h)
         }, Color.FromArgb(255, 171, 89), SymbolType.None);
         LIS.Line.Width = 1.5f;
         LIS.Line.Style = System.Drawing.Drawing2D.DashStyle.DashDot;
@@ -282,8 +282,12 @@ public class AntroP : System.Windows.Forms.UserControl
         this.slider.Maximum = (int)(this.zedGraphFront.GraphPane.YAxis.Scale.Max * 1000);
         this.slider.Minimum = (int)(this.zedGraphFront.GraphPane.YAxis.Scale.Min * 1000);
         // Changing Value raises ValueChanged, which draws the slider and tip lines and fills the
-        // labels.
-        this.slider.Value = (this.slider.Maximum + this.slider.Minimum) / 2;
+        // labels. An unchanged Value raises nothing, so the handler is called directly.
+        int middle = (this.slider.Maximum + this.slider.Minimum) / 2;
+        if (this.slider.Value == middle)
+            slider_ValueChanged(this.slider, EventArgs.Empty);
+        else
+            this.slider.Value = middle;
     }
 
     private double getWidth(double h)
@@ -335,7 +339,7 @@ public class AntroP : System.Windows.Forms.UserControl
 
         // Recomputes tick steps for the adjusted min and max.
         float scaleFactor = graphPane.CalcScaleFactor();
-        Graphics graphics = this.zedGraphFront.CreateGraphics();
+        using Graphics graphics = this.zedGraphFront.CreateGraphics();
         graphPane.XAxis.Scale.PickScale(graphPane, graphics, scaleFactor);
         graphPane.YAxis.Scale.PickScale(graphPane, graphics, scaleFactor);
     }

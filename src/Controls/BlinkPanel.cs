@@ -11,8 +11,8 @@ namespace telmeren.Ikelo.Controls;
 public class BlinkPanel : System.Windows.Forms.PictureBox
 {
     private bool mBlink;
-    private System.Windows.Forms.Timer mTimer = new System.Windows.Forms.Timer();
-    private int mInterval;
+    private System.Windows.Forms.Timer mTimer = new System.Windows.Forms.Timer() { Interval = 200 };
+    private int mInterval = 200;
     private Color mBackColorLostFocus;
     private Color mBackColorOnFocus;
     private System.ComponentModel.IContainer? components = null;
@@ -96,6 +96,10 @@ public class BlinkPanel : System.Windows.Forms.PictureBox
     {
         if (disposing && (components != null)) {
             components.Dispose();
+        }
+        // The timer is no component of this control, so it is stopped and released here.
+        if (disposing) {
+            this.mTimer.Dispose();
         }
 
         base.Dispose(disposing);

@@ -68,9 +68,9 @@ namespace telmeren.Ikelo.Controls {
 
 			float angle = this.getAngleFromValue();
 
-			Bitmap tmp = new Bitmap(this.pointer.Width, this.pointer.Height);
+			using Bitmap tmp = new Bitmap(this.pointer.Width, this.pointer.Height);
 
-			Graphics graph = Graphics.FromImage(tmp);
+			using Graphics graph = Graphics.FromImage(tmp);
 
 			// Rotating between the two translations turns the pointer about its centre, not its
 			// top-left corner.
@@ -100,6 +100,10 @@ namespace telmeren.Ikelo.Controls {
 		protected override void Dispose(bool disposing) {
 			if(disposing && components != null) {
 				components.Dispose();
+			}
+			if(disposing) {
+				this.dial.Dispose();
+				this.pointer.Dispose();
 			}
 
 			base.Dispose(disposing);

@@ -49,12 +49,13 @@ public class CheckBox : System.Windows.Forms.UserControl
         g.InterpolationMode = System.Drawing.Drawing2D.InterpolationMode.HighQualityBicubic;
         g.SmoothingMode = System.Drawing.Drawing2D.SmoothingMode.HighQuality;
         // The 1 px inset and the -3 size keep the 2 px border pen inside the client area.
-        g.DrawRectangle(new Pen(this.Focused ? Color.Black : Color.Gray, 2.0f),
-            new Rectangle(1, 1, this.Width - 3, this.Height - 3));
+        using (Pen border = new Pen(this.Focused ? Color.Black : Color.Gray, 2.0f))
+            g.DrawRectangle(border, new Rectangle(1, 1, this.Width - 3, this.Height - 3));
 
         if (Checked) {
-            g.DrawLine(new Pen(this.ForeColor, 2.5f), new Point(4, 4), new Point((this.Width - 5), (this.Height - 5)));
-            g.DrawLine(new Pen(this.ForeColor, 2.5f), new Point((this.Width - 5), 4), new Point(4, this.Height - 5));
+            using Pen cross = new Pen(this.ForeColor, 2.5f);
+            g.DrawLine(cross, new Point(4, 4), new Point((this.Width - 5), (this.Height - 5)));
+            g.DrawLine(cross, new Point((this.Width - 5), 4), new Point(4, this.Height - 5));
         }
     }
 

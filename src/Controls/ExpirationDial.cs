@@ -80,8 +80,8 @@ namespace telmeren.Ikelo.Controls
             base.OnPaint(e);
 
             float angle = getAngleFromValue();
-            Bitmap b = new Bitmap(pointer.Width, pointer.Height);
-            Graphics t = Graphics.FromImage(b);
+            using Bitmap b = new Bitmap(pointer.Width, pointer.Height);
+            using Graphics t = Graphics.FromImage(b);
             t.TranslateTransform(pointer.Width / 2f, pointer.Height / 2f);
             t.RotateTransform(angle);
             t.TranslateTransform(-pointer.Width / 2f, -pointer.Height / 2f);
@@ -112,6 +112,11 @@ namespace telmeren.Ikelo.Controls
             if (disposing && (components != null))
             {
                 components.Dispose();
+            }
+            if (disposing)
+            {
+                dial.Dispose();
+                pointer.Dispose();
             }
             base.Dispose(disposing);
         }

@@ -238,8 +238,9 @@ namespace telmeren.Ikelo.Controls
                 if (((Measurement.Info)item.Tag).Equals(e.Info))
                 {
                     item.SubItems[0].Text = e.Info.Client.Name.ToUpper();
-                    item.SubItems[1].Text = e.Info.Client.AddressLine;
+                    item.SubItems[1].Text = e.Info.Client.AddressLine.ToUpper();
                     item.SubItems[2].Text = e.Info.Client.DateBirth.ToString("yyyy");
+                    item.SubItems[3].Text = e.Info.Client.Gender.ToString();
                     item.SubItems[4].Text = e.Info.MeasurementDate.ToString();
                     item.ForeColor = e.Info.Errors ? System.Drawing.Color.Red : System.Drawing.Color.Black;
                     this.Refresh();
@@ -258,8 +259,8 @@ namespace telmeren.Ikelo.Controls
                 updateListView();
                 return;
             }
-            // Rows with errors are never added from this event.
-            if (!mInfo.Errors)
+            // Rows with errors are added, in red, only while IsVisibleErrors is set.
+            if ((!mInfo.Errors) || (this.IsVisibleErrors))
             {
                 ListViewItem item = new ListViewItem(mInfo.Client.Name.ToUpper());
                 item.Tag = mInfo;
@@ -383,7 +384,8 @@ namespace telmeren.Ikelo.Controls
         }
         public void DeleteSelectedRecord()
         {
-            if (listView.SelectedItems.Count == 0)
+            // The sample rows shown before a list is attached have no Tag and delete nothing.
+            if (listView.SelectedItems.Count == 0 || listView.SelectedItems[0].Tag == null)
                 return;
             // Deletes only after the user confirms. The row is not removed here; only
             // list_MeasurementDeleted removes rows.

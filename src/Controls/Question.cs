@@ -65,10 +65,10 @@ namespace telmeren.Ikelo.Controls
                     break;
                 case Data.Question.Types.CheckBox:
                     tableLayoutPanel1.Controls.Add(t, 1, 0);
-                    tableLayoutPanel1.ColumnCount = columns;
+                    t.ColumnCount = columns;
                     t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
                     t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-                    tableLayoutPanel1.RowCount = rows;
+                    t.RowCount = rows;
                     t.RowStyles.Clear();
                     for (int i = 0; i < rows; i++)
                         t.RowStyles.Add(new RowStyle(SizeType.AutoSize));

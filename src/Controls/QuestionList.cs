@@ -40,7 +40,11 @@ namespace telmeren.Ikelo.Controls
 
         private void InitializeQuestions()
         {
+            // The old question controls are released, not only removed.
+            var old = new Control[flowLayoutPanel1.Controls.Count];
+            flowLayoutPanel1.Controls.CopyTo(old, 0);
             flowLayoutPanel1.Controls.Clear();
+            foreach (var control in old) control.Dispose();
             if (questions == null) return;
             foreach (Data.Question q in questions)
             {

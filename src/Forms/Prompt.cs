@@ -62,7 +62,7 @@ namespace telmeren.Ikelo.Forms
 
         public static DialogResult Show(string message, PromptButton buttons)
         {
-            Prompt error = new Prompt(message, buttons);
+            using Prompt error = new Prompt(message, buttons);
             // Blocks until a button closes the form. The result is Yes, No or OK, as set on each
             // button.
             return error.ShowDialog();

@@ -104,6 +104,12 @@ public class ControlTests
         Assert.Equal(new[] { Color.Gray, Color.Lime }.OrderBy(c => c.Name), seen.OrderBy(c => c.Name));
         blink.Blink = false;
         Assert.Equal(Color.Gray, blink.BackColor);
+
+        // Disposed while blinking, the panel stops changing colour.
+        blink.Blink = true;
+        blink.Dispose();
+        var last = blink.BackColor;
+        Assert.False(Ui.PumpUntil(() => blink.BackColor != last, 200));
     }
 
     [Fact]

@@ -115,9 +115,15 @@ public class ViewTests
         TestSettings.Use();
         var filter = new MeasuermentFilter { Dock = DockStyle.Fill };
         using var form = Ui.Host(filter);
+        var view = Ui.Find<ListView>(filter, "listView");
+        // Before a list is attached the sample rows show; deleting one asks nothing and deletes nothing.
+        view.Items[0].Selected = true;
+        using (Ui.Answer("btnYes"))
+            filter.DeleteSelectedRecord();
+        Assert.Equal(3, view.Items.Count);
+
         var list = new MeasurementList(TestSettings.NewFolder());
         filter.MeasurementList = list;
-        var view = Ui.Find<ListView>(filter, "listView");
         Assert.Empty(view.Items);
 
         using var m = MeasurementTests.Make("Lotte", "Vermeulen");
@@ -146,6 +152,8 @@ public class ViewTests
         };
         using var form = Ui.Host(view);
         view.RefreshData();
+        // Rebuilt with the same data, the slider keeps its value and its lines are drawn again.
+        view.RefreshData();
 
         var front = Ui.Find<ZedGraph.ZedGraphControl>(view, "zedGraphFront").GraphPane;
         var side = Ui.Find<ZedGraph.ZedGraphControl>(view, "zedGraphSide").GraphPane;
@@ -161,6 +169,9 @@ public class ViewTests
         Assert.Equal("H: 100.0 B: " + ((0.35 - 0.05) * 1000 / 10).ToString("F1"), Ui.Find<Label>(view, "lblW").Text);
         Assert.StartsWith(" D: ", Ui.Find<Label>(view, "lblD").Text);
         Assert.Equal(1.0, front.CurveList["slider"].Points[0].Y, 9);
+        // The width bar spans the outline, half the width on either side of the centre.
+        Assert.Equal(-(0.35 - 0.05) / 2, front.CurveList["sliderstip"].Points[0].X, 9);
+        Assert.Equal((0.35 - 0.05) / 2, front.CurveList["sliderstip"].Points[1].X, 9);
         Assert.NotNull(view.ImgFront);
     }
 }
