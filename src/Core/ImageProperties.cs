@@ -13,9 +13,8 @@ namespace telmeren.Ikelo.Core
     {
         private Bitmap mImage;
         /// <summary>
-        /// Starts true so the first read of Hue, Sat or Lum computes statistics. Only the Image
-        /// setter sets it back to true; the Center, Width and Height setters leave cached
-        /// statistics as they are.
+        /// Starts true so the first read of Hue, Sat or Lum computes statistics. The Image, Center,
+        /// Width and Height setters set it back to true, so the next read measures the new region.
         /// </summary>
         private bool mFilterAreaChanged = true;
         private int mWidth = 60;
@@ -53,17 +52,17 @@ namespace telmeren.Ikelo.Core
         public int Width
         {
             get { return mWidth; }
-            set { mWidth = value; }
+            set { mWidth = value; mFilterAreaChanged = true; }
         }
         public int Height
         {
             get { return mHeight; }
-            set { mHeight = value; }
+            set { mHeight = value; mFilterAreaChanged = true; }
         }
         public Point Center
         {
             get { return mCenter; }
-            set { mCenter = value; }
+            set { mCenter = value; mFilterAreaChanged = true; }
         }
         public Rectangle Rectangle
         {
@@ -123,7 +122,9 @@ namespace telmeren.Ikelo.Core
                 if (mImage == null)
                     return 0;
                 var crop = new Crop(new Rectangle(mCenter.X - mWidth / 2, mCenter.Y - mHeight / 2, mWidth, mHeight));
-                var h = new AForge.Imaging.ImageStatistics(Grayscale.CommonAlgorithms.BT709.Apply(crop.Apply(mImage))).Gray;
+                using Bitmap cropped = crop.Apply(mImage);
+                using Bitmap grey = Grayscale.CommonAlgorithms.BT709.Apply(cropped);
+                var h = new AForge.Imaging.ImageStatistics(grey).Gray;
 
                 // The value is median - 10 * stddev, clamped to 35..45. For example, median 120
                 // and stddev 5 give 70, which is capped to 45; median 100 and stddev 8 give 20,
@@ -231,7 +232,8 @@ namespace telmeren.Ikelo.Core
                 return;
 
             var crop = new Crop(new Rectangle(mCenter.X - mWidth / 2, mCenter.Y - mHeight / 2, mWidth, mHeight));
-            var statistics = new AForge.Imaging.ImageStatisticsHSL(crop.Apply(mImage));
+            using Bitmap cropped = crop.Apply(mImage);
+            var statistics = new AForge.Imaging.ImageStatisticsHSL(cropped);
 
             mHue = statistics.Hue;
             mSat = statistics.Saturation;

@@ -12,11 +12,12 @@ namespace telmeren.Ikelo.Core
     {
             /// <summary>
             /// Result length is width*height, indexed y*width + x. Work is done on a cloned bitmap,
-            /// so the caller's bitmap is not locked or changed.
+            /// released on return, so the caller's bitmap is not locked or changed.
             /// </summary>
             public unsafe static byte[] ToByteVector(Bitmap src)
             {
-                src = AForge.Imaging.Image.Clone(src, PixelFormat.Format24bppRgb);
+                using Bitmap clone = AForge.Imaging.Image.Clone(src, PixelFormat.Format24bppRgb);
+                src = clone;
                 int height = src.Height;
                 int width = src.Width;
                 byte[] res = new byte[width * height];
@@ -80,7 +81,8 @@ namespace telmeren.Ikelo.Core
             /// </summary>
             public unsafe static byte[,] ToByteArray(Bitmap src)
             {
-                src = AForge.Imaging.Image.Clone(src, PixelFormat.Format24bppRgb);
+                using Bitmap clone = AForge.Imaging.Image.Clone(src, PixelFormat.Format24bppRgb);
+                src = clone;
                 int height = src.Height;
                 int width = src.Width;
                 byte[,] res = new byte[height, width];

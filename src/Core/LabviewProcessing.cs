@@ -191,7 +191,7 @@ namespace telmeren.Ikelo.Core
             start.CreateNoWindow = true;
             start.WindowStyle = ProcessWindowStyle.Minimized;
 
-            Process process = new Process();
+            using Process process = new Process();
             process.StartInfo = start;
             process.Start();
             var start_time = DateTime.Now;

@@ -57,6 +57,10 @@ public class ImageTests
         Assert.Equal(1, p.LumThreshold.Max);
         Assert.Equal(0.2f, p.LumThreshold.Min);
         Assert.InRange(p.BinaryThresholdAuto, 35, 45);
+        // Moved onto the blue band, the region is measured again.
+        p.Center = new Point(50, 5);
+        p.Height = 10;
+        Assert.Equal(240, p.Hue.Median);
 
         // A spread of hues: the limits follow the factors, the spread counted up to 8.
         var mixed = TestSettings.Solid(100, 100, Color.FromArgb(255, 0, 0));
