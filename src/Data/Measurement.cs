@@ -72,15 +72,15 @@ namespace telmeren.Ikelo.Data
             }
 
             /// <summary>
-            /// Takes its date from DateModified, while Info(Measurement) uses DateCreated, so the
-            /// same file can sort differently depending on which constructor built its Info.
+            /// Takes its date from DateCreated, as Info(Measurement) does, so a file sorts the
+            /// same whichever constructor built its Info.
             /// </summary>
             public Info(string fileName, DataFile dataXml)
             {
                 Errors = false;
 
                 mFileName = fileName;
-                mMeasurementDate = dataXml.DateModified;
+                mMeasurementDate = dataXml.DateCreated;
                 Errors = dataXml.Error;
 
                 mClientData = dataXml.Client;
@@ -790,23 +790,28 @@ namespace telmeren.Ikelo.Data
 
             tmp = IO.TempDirectory.Get();
 
-            // extract data
-            using (ZipFile zip = ZipFile.Read(fileName))
+            try
             {
-                // The indexer returns null when data.xml is missing, and Extract then throws.
-                zip["data.xml"].Extract(tmp);
+                // extract data
+                using (ZipFile zip = ZipFile.Read(fileName))
+                {
+                    // The indexer returns null when data.xml is missing, and Extract then throws.
+                    zip["data.xml"].Extract(tmp);
+                }
+
+                // open xml
+                dataFile = new(tmp + "\\data.xml");
+
+                // create info and return
+                Info info = new(fileName, dataFile);
+
+                return info;
             }
-
-            // open xml
-            dataFile = new(tmp + "\\data.xml");
-
-            // create info and return
-            Info info = new(fileName, dataFile);
-
-            // delete temp folder
-            Directory.Delete(tmp, true);
-
-            return info;
+            finally
+            {
+                // delete temp folder, also when the archive cannot be read
+                Directory.Delete(tmp, true);
+            }
         }
 
         #endregion
@@ -835,7 +840,8 @@ namespace telmeren.Ikelo.Data
         }
 
         /// <summary>
-        /// When an archive exists, the file on disk is copied, replacing any file at newFileName.
+        /// When an archive exists, the file on disk is copied, replacing any file at newFileName,
+        /// and Save then writes the parts held in memory into the copy, so unsaved edits reach it.
         /// This measurement keeps its own FileName.
         /// </summary>
         public virtual void SaveAs(string newFileName)
@@ -843,6 +849,16 @@ namespace telmeren.Ikelo.Data
             if(File.Exists(fileName))
             {
                 File.Copy(FileName, newFileName, true);
+                string ownFileName = fileName;
+                fileName = newFileName;
+                try
+                {
+                    Save();
+                }
+                finally
+                {
+                    fileName = ownFileName;
+                }
             }
             else
             {
@@ -903,8 +919,8 @@ namespace telmeren.Ikelo.Data
         }
 
         /// <summary>
-        /// Returns a MemoryStream owned by the caller. The archive is closed before returning, so
-        /// the stream does not depend on the file staying open.
+        /// Returns a MemoryStream owned by the caller, positioned at its start. The archive is
+        /// closed before returning, so the stream does not depend on the file staying open.
         /// </summary>
         protected Stream getZipEntryAsStream(string name)
         {
@@ -914,6 +930,7 @@ namespace telmeren.Ikelo.Data
             using (ZipFile zip = new ZipFile(fileName))
             {
                 zip[name].Extract(stream);
+                stream.Position = 0;
 
                 return stream;
             }
@@ -1146,13 +1163,16 @@ namespace telmeren.Ikelo.Data
         }
 
         /// <summary>
-        /// Runs once, and later calls do nothing. It releases the six image bitmaps and deletes
-        /// extractToFolder along with every extracted or staged file.
+        /// Runs once, and later calls do nothing. It releases the two masks and the six image
+        /// bitmaps and deletes extractToFolder along with every extracted or staged file.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
             if (!disposed)
             {
+                if (cameraLeftMask != null) cameraLeftMask.Dispose();
+                if (cameraRightMask != null) cameraRightMask.Dispose();
+
                 // image dispose
                 if (imageFrontLeft != null) imageFrontLeft.Dispose();
                 if (imageFrontRight != null) imageFrontRight.Dispose();

@@ -60,15 +60,20 @@ public class MeasurementTests
 
         var info = Measurement.GetInfo(m.FileName);
         Assert.Equal("Kerkstraat 12 9000 Brugge", info.Client.AddressLine);
+        string copy = Path.Combine(TestSettings.NewFolder(), "copy.c8z");
         using (var again = new Measurement(m.FileName))
         {
             Assert.True(again.Special);
             Assert.Equal(Color.Red.ToArgb(), again.ImageFrontLeft.GetPixel(0, 0).ToArgb());
-        }
 
-        string copy = Path.Combine(TestSettings.NewFolder(), "copy.c8z");
-        m.SaveAs(copy);
-        Assert.Equal("Brugge", Measurement.GetInfo(copy).Client.City);
+            // Save as on an opened archive: the copy takes the unsaved edit, the archive keeps its own.
+            again.Client.City = "Leuven";
+            again.SaveAs(copy);
+        }
+        Assert.Equal("Leuven", Measurement.GetInfo(copy).Client.City);
+        Assert.Equal("Brugge", Measurement.GetInfo(m.FileName).Client.City);
+        using (var copied = new Measurement(copy))
+            Assert.Equal(Color.Blue.ToArgb(), copied.ImageSideLeft.GetPixel(3, 3).ToArgb());
 
         m.Delete();
         Assert.False(File.Exists(m.FileName));
