@@ -63,6 +63,10 @@ namespace telmeren.Ikelo.Hardware
         /// </summary>
         private int sleep = 350;
         private int b_opt;
+        /// <summary>
+        /// The brightness of the last frame measured, the one Finished reports.
+        /// </summary>
+        private int b_last;
 
         private System.Version logitechDriver;
         private int count_exposure, count_gain;
@@ -133,7 +137,7 @@ namespace telmeren.Ikelo.Hardware
                 nLogger.Error(e, "Error setting camera default values");
             }
 
-            b = 0;
+            b = b_last = 0;
             try
             {
                   b = getBrightness();
@@ -153,7 +157,7 @@ namespace telmeren.Ikelo.Hardware
 
             }
             AutoExposure(b);
-            OnFinished(new CameraSettingEventArgs(b, webcam.CameraSettings.Exposure.Value,
+            OnFinished(new CameraSettingEventArgs(b_last, webcam.CameraSettings.Exposure.Value,
                 webcam.VideoProcessingSettings.Gain.Value, image));
         }
 
@@ -275,13 +279,16 @@ namespace telmeren.Ikelo.Hardware
             System.Threading.Thread.Sleep(sleep);
             // image keeps the full frame for the event; only the window region is measured.
             image = webcam.CaptureImage();
-            img = new AForge.Imaging.Filters.Crop(window).Apply(image);
-            img = AForge.Imaging.Filters.Grayscale.CommonAlgorithms.BT709.Apply(img);
+            // The cropped and grey copies serve this measurement alone and are released with it.
+            using Bitmap cropped = new AForge.Imaging.Filters.Crop(window).Apply(image);
+            img?.Dispose();
+            img = AForge.Imaging.Filters.Grayscale.CommonAlgorithms.BT709.Apply(cropped);
 
             AForge.Imaging.ImageStatistics stats = new AForge.Imaging.ImageStatistics(img);
 
             // Mean gray of the window, 0..255, truncated to an integer.
-            return (int)stats.Gray.Mean;
+            b_last = (int)stats.Gray.Mean;
+            return b_last;
         }
         #endregion
     }

@@ -22,10 +22,12 @@ public class CameraCalibrationReference
             try
             {
                 Bitmap b = null;
-                // The stream is closed right after decoding, so the file stays unlocked.
+                // The decoded image needs its stream, so a copy is kept and the stream is closed
+                // with the decoded image; the file stays unlocked.
                 using (var input = new FileStream(path, FileMode.Open, FileAccess.Read))
+                using (var decoded = Image.FromStream(input))
                 {
-                    b = (Bitmap)Image.FromStream(input);
+                    b = new Bitmap(decoded);
                 }
                 logo = b;
             }

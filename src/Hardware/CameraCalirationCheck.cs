@@ -32,9 +32,9 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         get
         {
             var tmpimg = (Bitmap)imgLeft.Clone();
-            var pen = new Pen(Color.Green, 2);
-            var pen2 = new Pen(Color.Red, 2);
-            var G = Graphics.FromImage(tmpimg);
+            using var pen = new Pen(Color.Green, 2);
+            using var pen2 = new Pen(Color.Red, 2);
+            using var G = Graphics.FromImage(tmpimg);
             var camRef = config.CameraCalibrationReferenceLeft;
             var logo = camRef.Logo;
 
@@ -49,9 +49,9 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         get
         {
             var tmpimg = (Bitmap)imgRight.Clone();
-            var pen = new Pen(Color.Green, 2);
-            var pen2 = new Pen(Color.Red, 2);
-            var G = Graphics.FromImage(tmpimg);
+            using var pen = new Pen(Color.Green, 2);
+            using var pen2 = new Pen(Color.Red, 2);
+            using var G = Graphics.FromImage(tmpimg);
 
             var camRef = config.CameraCalibrationReferenceRight;
             var logo = camRef.Logo;
@@ -154,7 +154,8 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         System.Threading.Thread.Sleep(300);
         imgLeft = camLeft.CaptureImage();
         System.Threading.Thread.Sleep(300);
-        var c0 = new ImageCorrelation(Grayscale.CommonAlgorithms.BT709.Apply(imgLeft));
+        using var greyLeft = Grayscale.CommonAlgorithms.BT709.Apply(imgLeft);
+        var c0 = new ImageCorrelation(greyLeft);
         c0.Apply(logoLeft);
         coordL = c0.Coordinates;
         rl = c0.Correlation;
@@ -163,7 +164,8 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         System.Threading.Thread.Sleep(300);
         imgRight = camRight.CaptureImage();
         System.Threading.Thread.Sleep(300);
-        var c1 = new ImageCorrelation(Grayscale.CommonAlgorithms.BT709.Apply(imgRight));
+        using var greyRight = Grayscale.CommonAlgorithms.BT709.Apply(imgRight);
+        var c1 = new ImageCorrelation(greyRight);
         c1.Apply(logoRight);
         coordR = c1.Coordinates;
         rr = c1.Correlation;

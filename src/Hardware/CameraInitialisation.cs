@@ -136,8 +136,7 @@ public class CameraInitialisation
         camRight.VideoProcessingSettings.Reset();
         nLogger.Info("SET RIGHT CAMERA SETTINGS TO CONFIG FILE SETTINGS");
 
-        // Focus mode for the right camera is taken from the left camera's AutoFocus setting.
-        camRight.CameraSettings.Focus.PropertyMode = settingsLeft.AutoFocus ? CameraSettings.Property.Mode.Auto : CameraSettings.Property.Mode.Manual;
+        camRight.CameraSettings.Focus.PropertyMode = settingsRight.AutoFocus ? CameraSettings.Property.Mode.Auto : CameraSettings.Property.Mode.Manual;
         camRight.CameraSettings.Exposure.PropertyMode = CameraSettings.Property.Mode.Manual;
         camRight.CameraSettings.Exposure.Value = camRight.CameraSettings.Exposure.ValueRange.Default;
         camRight.VideoProcessingSettings.WhiteBalance.PropertyMode = VideoProcessingSettings.Property.Mode.Auto;

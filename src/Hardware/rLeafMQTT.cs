@@ -33,6 +33,8 @@ namespace telmeren.Ikelo.Hardware
             if (string.IsNullOrEmpty(rLeafID))
                 throw new ArgumentNullException("rLeaf ID not set");
 
+            // A device from an earlier call is disconnected before it is replaced.
+            device?.Disconnect();
             device = new telmeren.rLeaf.MQTT.rLeafMqtt();
             device.TargetReached += Mqtt_TargetReached;
 
@@ -68,11 +70,11 @@ namespace telmeren.Ikelo.Hardware
             try
             {
                 var clientID = "KRE." + mqttBrokerInfo.User;
-                // The property itself is overwritten, so every call adds another "-yyyyMMddHHmmss"
-                // suffix, and SaveToXml then stores the suffixed value.
-                UserID = UserID + "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
+                // Each connection gets its own "-yyyyMMddHHmmss" suffix; UserID itself, which
+                // SaveToXml stores, stays as set.
+                var userID = UserID + "-" + DateTime.Now.ToString("yyyyMMddHHmmss");
 
-                if (!device.Connect(UserID, rLeafID, mqttBrokerInfo.URL, mqttBrokerInfo.Port, clientID, mqttBrokerInfo.Password))
+                if (!device.Connect(userID, rLeafID, mqttBrokerInfo.URL, mqttBrokerInfo.Port, clientID, mqttBrokerInfo.Password))
                     throw new Exceptions.rLeafConnectionException("Could not connect to rLeaf with specified properties");
             }
             catch (Exception ex)

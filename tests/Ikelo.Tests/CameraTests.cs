@@ -90,6 +90,8 @@ public class CameraTests
 
         Assert.Equal(2, steps.Count);
         Assert.InRange(steps[1], 105, 115);
+        // Finished reports the brightness reached, not the one it started from.
+        Assert.Equal(steps[1], finished.Value);
         Assert.NotNull(finished.Image);
         Assert.Equal(53, finished.Gain);
         Assert.Equal(cam.CameraSettings.Exposure.ValueRange.Default, finished.Exposure);

@@ -93,6 +93,8 @@ public class rLeafTests
         var device = Device.Connections.Last();
         Assert.Equal(("localhost", 8883, "secret", "R7", "KRE.ikelo"), (device.Url, device.Port, device.Password, device.rLeafID, device.ClientID));
         Assert.StartsWith("station-", device.User);
+        // The suffix is the connection's own: the user stored in the settings stays as it was.
+        Assert.Equal("station", module.UserID);
         Assert.Equal(new[] { "R7/INFO/#", "R7/GET/#" }, device.Topics);
 
         var targets = new MotorValues(0);
