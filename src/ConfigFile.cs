@@ -870,8 +870,15 @@ namespace telmeren.Ikelo
                     // The catch runs when CalibrationDate is present but unparsable; the date is
                     // then read from CalibrationPath as yyyyMMdd starting at index 10, so
                     // "Calibrate_20230415.xml" style paths with ten leading characters give
-                    // 2023-04-15. A shorter path or non-digits there throw out of the parser.
-                    CalibrationDate = new DateTime(int.Parse(CalibrationPath.Substring(10, 4)), int.Parse(CalibrationPath.Substring(14, 2)), int.Parse(CalibrationPath.Substring(16, 2)));
+                    // 2023-04-15. Without such a path the date keeps its default.
+                    try
+                    {
+                        CalibrationDate = new DateTime(int.Parse(CalibrationPath.Substring(10, 4)), int.Parse(CalibrationPath.Substring(14, 2)), int.Parse(CalibrationPath.Substring(16, 2)));
+                    }
+                    catch (Exception exc)
+                    {
+                        nLogger.Warn(exc, "no calibration date in " + CalibrationPath);
+                    }
                 }
             }
 
@@ -1124,9 +1131,9 @@ namespace telmeren.Ikelo
                     {
                         nLogger.Error(exc1, "ERROR PARSING RELAIS SWITCH ELEMENT -> DEFINE DEFAULT RELAIS SWITCH");
                         // Reached when the fallback itself fails, for example with no Cameras
-                        // element or no WeightScale; if WeightScale is null this line throws out
-                        // of the parser as well.
-                        RelaySwitch = new RelaySwitch(WeightScale.SerialNumber, 0);
+                        // element or no WeightScale; without a WeightScale the first available
+                        // box is used, as for version 0 files.
+                        RelaySwitch = WeightScale != null ? new RelaySwitch(WeightScale.SerialNumber, 0) : new RelaySwitch();
                     }
                 }
             }
