@@ -279,7 +279,7 @@ namespace telmeren.Ikelo.Hardware
             System.Threading.Thread.Sleep(sleep);
             // image keeps the full frame for the event; only the window region is measured.
             image = webcam.CaptureImage();
-            // The cropped and grey copies serve this measurement alone and are released with it.
+            // The cropped copy is released at once, the grey one at the next measurement.
             using Bitmap cropped = new AForge.Imaging.Filters.Crop(window).Apply(image);
             img?.Dispose();
             img = AForge.Imaging.Filters.Grayscale.CommonAlgorithms.BT709.Apply(cropped);
