@@ -485,11 +485,11 @@ namespace telmeren.Ikelo
 
             try
             {
-                int RelaySwitchSerialNumber = int.Parse(xDoc.Element("config").Element("Cameras").Attribute("ResetSwitch").Value);
+                int relaySwitchChannel = int.Parse(xDoc.Element("config").Element("Cameras").Attribute("ResetSwitch").Value);
                 // The relay switch uses the weight scale's serial number with the camera
                 // ResetSwitch value as its channel.
                 int weightSerialNumber = int.Parse(xDoc.Element("config").Element("WeightScale").Element("SerialNumber").Value);
-                RelaySwitch = new RelaySwitch(weightSerialNumber, RelaySwitchSerialNumber);
+                RelaySwitch = new RelaySwitch(weightSerialNumber, relaySwitchChannel);
             }
             catch
             {
@@ -618,11 +618,11 @@ namespace telmeren.Ikelo
         {
             #region SerialNumber
 
-            var versieXml = xDoc.Element("config").Element("SerialNumber");
+            var element = xDoc.Element("config").Element("SerialNumber");
 
-            if (versieXml != null)
+            if (element != null)
             {
-                SerialNumber = versieXml.Value;
+                SerialNumber = element.Value;
             }
             #endregion SerialNumber
             #region Product Code
@@ -642,11 +642,11 @@ namespace telmeren.Ikelo
                 }
             }
 
-            versieXml = xDoc.Root.Element("ProgramVersion");
+            element = xDoc.Root.Element("ProgramVersion");
 
-            if (versieXml != null)
+            if (element != null)
             {
-                ProgramVersion = new Version(versieXml.Value);
+                ProgramVersion = new Version(element.Value);
             }
             else
             {
@@ -670,12 +670,12 @@ namespace telmeren.Ikelo
                 }
             }
 
-            versieXml = xDoc.Root.Element("MeasurementType");
+            element = xDoc.Root.Element("MeasurementType");
 
-            if (versieXml != null)
+            if (element != null)
             {
                 // An unknown name throws ArgumentException, which is not caught here.
-                MeasurementType = (Core.MeasurementTypes)Enum.Parse(typeof(Core.MeasurementTypes), versieXml.Value);
+                MeasurementType = (Core.MeasurementTypes)Enum.Parse(typeof(Core.MeasurementTypes), element.Value);
             }
             else
             {
@@ -904,13 +904,13 @@ namespace telmeren.Ikelo
 
             #region OnScreen Keyboard
 
-            var kbElementXml = xDoc.Element("config").Element("OnScreenKeyboard");
+            element = xDoc.Element("config").Element("OnScreenKeyboard");
 
-            if (kbElementXml != null)
+            if (element != null)
             {
                 // A present but invalid value throws, unlike the other flags, which fall back to
                 // false.
-                OnScreenKeyboard = bool.Parse(kbElementXml.Value);
+                OnScreenKeyboard = bool.Parse(element.Value);
             }
             else
             {
@@ -921,19 +921,19 @@ namespace telmeren.Ikelo
 
             #region Camera Calibration
 
-            kbElementXml = xDoc.Element("config").Element("CameraCalibration");
-            if (kbElementXml != null)
+            element = xDoc.Element("config").Element("CameraCalibration");
+            if (element != null)
             {
                 try
                 {
-                    if (kbElementXml.Attribute("Check") != null)
+                    if (element.Attribute("Check") != null)
                     {
-                        PerformCameraCalibration = bool.Parse(kbElementXml.Attribute("Check").Value);
+                        PerformCameraCalibration = bool.Parse(element.Attribute("Check").Value);
                     }
 
                     if (PerformCameraCalibration == true)
                     {
-                        string reference = kbElementXml.Element("Left").Element("Reference").Value;
+                        string reference = element.Element("Left").Element("Reference").Value;
 
                         if (File.Exists(reference) == false)
                         {
@@ -950,10 +950,10 @@ namespace telmeren.Ikelo
                         {
                             throw new FileNotFoundException("Camera Calibration - Reference Object not indicated");
                         }
-                        String[] splitText = kbElementXml.Element("Left").Element("Center").Value.Split(';');
+                        String[] splitText = element.Element("Left").Element("Center").Value.Split(';');
                         CameraCalibrationReferenceLeft = new CameraCalibrationReference(reference, new Point(int.Parse(splitText[0]), int.Parse(splitText[1])));
 
-                        reference = kbElementXml.Element("Right").Element("Reference").Value;
+                        reference = element.Element("Right").Element("Reference").Value;
 
                         if (File.Exists(reference) == false)
                         {
@@ -971,7 +971,7 @@ namespace telmeren.Ikelo
                         {
                             throw new FileNotFoundException("Camera Calibration - Reference Object not indicated");
                         }
-                        splitText = kbElementXml.Element("Right").Element("Center").Value.Split(';');
+                        splitText = element.Element("Right").Element("Center").Value.Split(';');
                         CameraCalibrationReferenceRight = new CameraCalibrationReference(reference, new Point(int.Parse(splitText[0]), int.Parse(splitText[1])));
                     }
                 }
@@ -995,46 +995,46 @@ namespace telmeren.Ikelo
             #region Filter Left
 
             ImagePropertiesLeft = new ImagePropertiesLeft();
-            kbElementXml = xDoc.Element("config").Element("ImageProcessing").Element("FilterLeft");
+            element = xDoc.Element("config").Element("ImageProcessing").Element("FilterLeft");
 
-            ImagePropertiesLeft.Width = int.Parse(kbElementXml.Element("Width").Value);
-            ImagePropertiesLeft.Height = int.Parse(kbElementXml.Element("Height").Value);
+            ImagePropertiesLeft.Width = int.Parse(element.Element("Width").Value);
+            ImagePropertiesLeft.Height = int.Parse(element.Element("Height").Value);
 
-            String[] centerPoint = kbElementXml.Element("CenterPoint").Value.Split(';');
+            String[] centerPoint = element.Element("CenterPoint").Value.Split(';');
             ImagePropertiesLeft.Center = new Point(int.Parse(centerPoint[0]), int.Parse(centerPoint[1]));
 
-            ImagePropertiesLeft.FactorHueMin = ParsePropertieValue(kbElementXml, "FactorHueMin", 0, 100, 6);
-            ImagePropertiesLeft.FactorHueMax = ParsePropertieValue(kbElementXml, "FactorHueMax", 0, 100, 6);
-            ImagePropertiesLeft.FactorLumMin = ParsePropertieValue(kbElementXml, "FactorLumMin", 0, 1.0, 0.05);
-            ImagePropertiesLeft.FactorLumMax = ParsePropertieValue(kbElementXml, "FactorLumMax", 0, 1.0, 1.0);
-            ImagePropertiesLeft.FactorSatMin = ParsePropertieValue(kbElementXml, "FactorSatMin", 0, 1.0, 0.0);
-            ImagePropertiesLeft.FactorSatMax = ParsePropertieValue(kbElementXml, "FactorSatMax", 0, 1.0, 1.0);
+            ImagePropertiesLeft.FactorHueMin = ParsePropertieValue(element, "FactorHueMin", 0, 100, 6);
+            ImagePropertiesLeft.FactorHueMax = ParsePropertieValue(element, "FactorHueMax", 0, 100, 6);
+            ImagePropertiesLeft.FactorLumMin = ParsePropertieValue(element, "FactorLumMin", 0, 1.0, 0.05);
+            ImagePropertiesLeft.FactorLumMax = ParsePropertieValue(element, "FactorLumMax", 0, 1.0, 1.0);
+            ImagePropertiesLeft.FactorSatMin = ParsePropertieValue(element, "FactorSatMin", 0, 1.0, 0.0);
+            ImagePropertiesLeft.FactorSatMax = ParsePropertieValue(element, "FactorSatMax", 0, 1.0, 1.0);
 
-            ImagePropertiesLeft.BinaryThresholdMin = byte.Parse(kbElementXml.Element("BinaryThresholdMin").Value);
-            ImagePropertiesLeft.BinaryMedianSize = byte.Parse(kbElementXml.Element("BinaryMedianSize").Value);
+            ImagePropertiesLeft.BinaryThresholdMin = byte.Parse(element.Element("BinaryThresholdMin").Value);
+            ImagePropertiesLeft.BinaryMedianSize = byte.Parse(element.Element("BinaryMedianSize").Value);
 
             #endregion Filter Left
 
             #region Filter Right
 
             ImagePropertiesRight = new ImagePropertiesRight();
-            kbElementXml = xDoc.Element("config").Element("ImageProcessing").Element("FilterRight");
+            element = xDoc.Element("config").Element("ImageProcessing").Element("FilterRight");
 
-            ImagePropertiesRight.Width = int.Parse(kbElementXml.Element("Width").Value);
-            ImagePropertiesRight.Height = int.Parse(kbElementXml.Element("Height").Value);
+            ImagePropertiesRight.Width = int.Parse(element.Element("Width").Value);
+            ImagePropertiesRight.Height = int.Parse(element.Element("Height").Value);
 
-            centerPoint = kbElementXml.Element("CenterPoint").Value.Split(';');
+            centerPoint = element.Element("CenterPoint").Value.Split(';');
             ImagePropertiesRight.Center = new Point(int.Parse(centerPoint[0]), int.Parse(centerPoint[1]));
 
-            ImagePropertiesRight.FactorHueMin = ParsePropertieValue(kbElementXml, "FactorHueMin", 0, 100, 6);
-            ImagePropertiesRight.FactorHueMax = ParsePropertieValue(kbElementXml, "FactorHueMax", 0, 100, 6);
-            ImagePropertiesRight.FactorLumMin = ParsePropertieValue(kbElementXml, "FactorLumMin", 0, 1.0, 0.05);
-            ImagePropertiesRight.FactorLumMax = ParsePropertieValue(kbElementXml, "FactorLumMax", 0, 1.0, 1.0);
-            ImagePropertiesRight.FactorSatMin = ParsePropertieValue(kbElementXml, "FactorSatMin", 0, 1.0, 0.0);
-            ImagePropertiesRight.FactorSatMax = ParsePropertieValue(kbElementXml, "FactorSatMax", 0, 1.0, 1.0);
+            ImagePropertiesRight.FactorHueMin = ParsePropertieValue(element, "FactorHueMin", 0, 100, 6);
+            ImagePropertiesRight.FactorHueMax = ParsePropertieValue(element, "FactorHueMax", 0, 100, 6);
+            ImagePropertiesRight.FactorLumMin = ParsePropertieValue(element, "FactorLumMin", 0, 1.0, 0.05);
+            ImagePropertiesRight.FactorLumMax = ParsePropertieValue(element, "FactorLumMax", 0, 1.0, 1.0);
+            ImagePropertiesRight.FactorSatMin = ParsePropertieValue(element, "FactorSatMin", 0, 1.0, 0.0);
+            ImagePropertiesRight.FactorSatMax = ParsePropertieValue(element, "FactorSatMax", 0, 1.0, 1.0);
 
-            ImagePropertiesRight.BinaryThresholdMin = byte.Parse(kbElementXml.Element("BinaryThresholdMin").Value);
-            ImagePropertiesRight.BinaryMedianSize = byte.Parse(kbElementXml.Element("BinaryMedianSize").Value);
+            ImagePropertiesRight.BinaryThresholdMin = byte.Parse(element.Element("BinaryThresholdMin").Value);
+            ImagePropertiesRight.BinaryMedianSize = byte.Parse(element.Element("BinaryMedianSize").Value);
 
             #endregion Filter Right
 
@@ -1088,14 +1088,14 @@ namespace telmeren.Ikelo
 
             #region Relay Switch
 
-            var RelaySwitchEl = xDoc.Element("config").Element("RelaySwitch");
+            var relaySwitchElement = xDoc.Element("config").Element("RelaySwitch");
 
-            if (RelaySwitchEl != null)
+            if (relaySwitchElement != null)
             {
                 try
                 {
 
-                    RelaySwitch = RelaySwitch.ParseXml(RelaySwitchEl);
+                    RelaySwitch = RelaySwitch.ParseXml(relaySwitchElement);
                 }
                 catch (Exception exc)
                 {
@@ -1154,8 +1154,8 @@ namespace telmeren.Ikelo
                         // Parsed as a byte here, so a ResetSwitch above 255 fails and RelaySwitch
                         // is set to null, whereas the v0 and ParseXml fallback paths parse it as
                         // an int.
-                        byte Switch = byte.Parse(xDoc.Element("config").Element("Cameras").Attribute("ResetSwitch").Value);
-                        RelaySwitch = new RelaySwitch(WeightScale.SerialNumber, Switch);
+                        byte relaySwitchChannel = byte.Parse(xDoc.Element("config").Element("Cameras").Attribute("ResetSwitch").Value);
+                        RelaySwitch = new RelaySwitch(WeightScale.SerialNumber, relaySwitchChannel);
                     }
                 }
                 catch (Exception exc)
@@ -1171,43 +1171,43 @@ namespace telmeren.Ikelo
 
             try
             {
-                kbElementXml = xDoc.Element("config").Element("Cameras");
+                element = xDoc.Element("config").Element("Cameras");
 
                 // With no Cameras element both cameras keep their previous values.
-                if (kbElementXml != null)
+                if (element != null)
                 {
                     // All four brightness attributes and OptimalBrightness are required here,
                     // while they were optional in version 0; a missing one aborts the load with
                     // ParseException.
-                    CameraLeft = new CameraLeft(kbElementXml.Element("Left").Value.Replace("__", "&"))
+                    CameraLeft = new CameraLeft(element.Element("Left").Value.Replace("__", "&"))
                     {
-                        AutoCalibrate = bool.Parse(kbElementXml.Attribute("AutoBrightness").Value),
-                        Brightness = int.Parse(kbElementXml.Attribute("Brightness").Value),
-                        Contrast = int.Parse(kbElementXml.Attribute("Contrast").Value),
-                        Saturation = int.Parse(kbElementXml.Attribute("Saturation").Value),
+                        AutoCalibrate = bool.Parse(element.Attribute("AutoBrightness").Value),
+                        Brightness = int.Parse(element.Attribute("Brightness").Value),
+                        Contrast = int.Parse(element.Attribute("Contrast").Value),
+                        Saturation = int.Parse(element.Attribute("Saturation").Value),
                     };
 
-                    if (kbElementXml.Attribute("FrameSize") != null)
+                    if (element.Attribute("FrameSize") != null)
                     {
                         //x,y
 
-                        int width = int.Parse(kbElementXml.Attribute("FrameSize").Value.Split(',')[0]);
-                        int height = int.Parse(kbElementXml.Attribute("FrameSize").Value.Split(',')[1]);
+                        int width = int.Parse(element.Attribute("FrameSize").Value.Split(',')[0]);
+                        int height = int.Parse(element.Attribute("FrameSize").Value.Split(',')[1]);
                         CameraLeft.FrameSize = new Size(width, height);
                     }
 
-                    if (kbElementXml.Attribute("AutoFocus") != null)
+                    if (element.Attribute("AutoFocus") != null)
                     {
                         // Only the first comma-separated part is used, so "True,False" reads as
                         // True.
-                        CameraLeft.AutoFocus = bool.Parse(kbElementXml.Attribute("AutoFocus").Value.Split(',')[0]);
+                        CameraLeft.AutoFocus = bool.Parse(element.Attribute("AutoFocus").Value.Split(',')[0]);
                     }
 
-                    CameraLeft.OptimalValue = int.Parse(kbElementXml.Element("Left").Attribute("OptimalBrightness").Value);
+                    CameraLeft.OptimalValue = int.Parse(element.Element("Left").Attribute("OptimalBrightness").Value);
 
-                    if (kbElementXml.Element("Left").Attribute("RotateFlipType") != null)
+                    if (element.Element("Left").Attribute("RotateFlipType") != null)
                     {
-                        CameraLeft.RotateFlipType = (RotateFlipType)(Enum.Parse(typeof(RotateFlipType), kbElementXml.Element("Left").Attribute("RotateFlipType").Value));
+                        CameraLeft.RotateFlipType = (RotateFlipType)(Enum.Parse(typeof(RotateFlipType), element.Element("Left").Attribute("RotateFlipType").Value));
                     }
                     else
                     {
@@ -1227,37 +1227,37 @@ namespace telmeren.Ikelo
 
             try
             {
-                kbElementXml = xDoc.Element("config").Element("Cameras");
+                element = xDoc.Element("config").Element("Cameras");
 
-                if (kbElementXml != null)
+                if (element != null)
                 {
-                    CameraRight = new CameraRight(kbElementXml.Element("Right").Value.Replace("__", "&"))
+                    CameraRight = new CameraRight(element.Element("Right").Value.Replace("__", "&"))
                     {
-                        AutoCalibrate = bool.Parse(kbElementXml.Attribute("AutoBrightness").Value),
-                        Brightness = int.Parse(kbElementXml.Attribute("Brightness").Value),
-                        Contrast = int.Parse(kbElementXml.Attribute("Contrast").Value),
-                        Saturation = int.Parse(kbElementXml.Attribute("Saturation").Value),
+                        AutoCalibrate = bool.Parse(element.Attribute("AutoBrightness").Value),
+                        Brightness = int.Parse(element.Attribute("Brightness").Value),
+                        Contrast = int.Parse(element.Attribute("Contrast").Value),
+                        Saturation = int.Parse(element.Attribute("Saturation").Value),
                     };
 
-                    if (kbElementXml.Attribute("FrameSize") != null)
+                    if (element.Attribute("FrameSize") != null)
                     {
                         //x,y
 
-                        int width = int.Parse(kbElementXml.Attribute("FrameSize").Value.Split(',')[0]);
-                        int height = int.Parse(kbElementXml.Attribute("FrameSize").Value.Split(',')[1]);
+                        int width = int.Parse(element.Attribute("FrameSize").Value.Split(',')[0]);
+                        int height = int.Parse(element.Attribute("FrameSize").Value.Split(',')[1]);
                         CameraRight.FrameSize = new Size(width, height);
                     }
 
-                    if (kbElementXml.Attribute("AutoFocus") != null)
+                    if (element.Attribute("AutoFocus") != null)
                     {
-                        CameraRight.AutoFocus = bool.Parse(kbElementXml.Attribute("AutoFocus").Value.Split(',')[0]);
+                        CameraRight.AutoFocus = bool.Parse(element.Attribute("AutoFocus").Value.Split(',')[0]);
                     }
 
-                    CameraRight.OptimalValue = int.Parse(kbElementXml.Element("Right").Attribute("OptimalBrightness").Value);
+                    CameraRight.OptimalValue = int.Parse(element.Element("Right").Attribute("OptimalBrightness").Value);
 
-                    if (kbElementXml.Element("Right").Attribute("RotateFlipType") != null)
+                    if (element.Element("Right").Attribute("RotateFlipType") != null)
                     {
-                        CameraRight.RotateFlipType = (RotateFlipType)(Enum.Parse(typeof(RotateFlipType), kbElementXml.Element("Right").Attribute("RotateFlipType").Value));
+                        CameraRight.RotateFlipType = (RotateFlipType)(Enum.Parse(typeof(RotateFlipType), element.Element("Right").Attribute("RotateFlipType").Value));
                     }
                     else
                     {
@@ -1277,12 +1277,12 @@ namespace telmeren.Ikelo
 
             #region log level
 
-            kbElementXml = xDoc.Element("config").Element("LogLevel");
-            if (kbElementXml != null)
+            element = xDoc.Element("config").Element("LogLevel");
+            if (element != null)
             {
                 try
                 {
-                    LogLevel = NLog.LogLevel.FromString(kbElementXml.Value);
+                    LogLevel = NLog.LogLevel.FromString(element.Value);
                 }
                 catch (Exception exc)
                 {
@@ -1294,18 +1294,18 @@ namespace telmeren.Ikelo
 
             #region Debug mode
 
-            kbElementXml = xDoc.Element("config").Element("Debug");
-            if (kbElementXml != null)
+            element = xDoc.Element("config").Element("Debug");
+            if (element != null)
             {
                 // A present but invalid value throws out of the parser.
-                Debug = bool.Parse(kbElementXml.Value);
+                Debug = bool.Parse(element.Value);
             }
 
             #endregion
 
-            kbElementXml = xDoc.Element("config").Element("CameraProperties");
-            if (kbElementXml != null)
-                CameraProperties = CameraProperties.ParseFromXml(kbElementXml);
+            element = xDoc.Element("config").Element("CameraProperties");
+            if (element != null)
+                CameraProperties = CameraProperties.ParseFromXml(element);
 
         }
 
@@ -1348,25 +1348,25 @@ namespace telmeren.Ikelo
             // writes.
             Version = 1;
 
-            XElement fooRoot = xDoc.Element("config");
-            if (fooRoot == null)
+            XElement configElement = xDoc.Element("config");
+            if (configElement == null)
             {
-                fooRoot = new XElement("config");
-                xDoc.Add(fooRoot);
+                configElement = new XElement("config");
+                xDoc.Add(configElement);
             }
 
             #region Program Version
 
             if (ProgramVersion != null)
             {
-                UpdateElement(fooRoot, "ProgramVersion", ProgramVersion.ToString());
+                UpdateElement(configElement, "ProgramVersion", ProgramVersion.ToString());
             }
 
             #endregion Program Version
 
             #region Product ID
 
-            UpdateElement(fooRoot, "ProductID", IkeloID.ToString());
+            UpdateElement(configElement, "ProductID", IkeloID.ToString());
 
             #endregion Product ID
 
@@ -1374,7 +1374,7 @@ namespace telmeren.Ikelo
 
             if (SerialNumber != null)
             {
-                UpdateElement(fooRoot, "SerialNumber", SerialNumber);
+                UpdateElement(configElement, "SerialNumber", SerialNumber);
             }
 
             #endregion SerialNumber
@@ -1384,13 +1384,13 @@ namespace telmeren.Ikelo
             // Dates are written with the short date pattern of the current culture, and v1 reads
             // them back with DateTime.Parse in the current culture, so the file only round-trips
             // on a machine with the same regional settings.
-            UpdateElement(fooRoot, "ProductionDate", ProductionDate.ToShortDateString());
+            UpdateElement(configElement, "ProductionDate", ProductionDate.ToShortDateString());
 
-            UpdateElement(fooRoot, "ExpirationDate", CalibrationExpireDate.ToShortDateString());
+            UpdateElement(configElement, "ExpirationDate", CalibrationExpireDate.ToShortDateString());
 
-            UpdateElement(fooRoot, "LicenseExpires", LicenseExpireDate.ToShortDateString());
+            UpdateElement(configElement, "LicenseExpires", LicenseExpireDate.ToShortDateString());
 
-            UpdateElement(fooRoot, "CalibrationDate", CalibrationDate.ToShortDateString());
+            UpdateElement(configElement, "CalibrationDate", CalibrationDate.ToShortDateString());
 
             #endregion Production Date
 
@@ -1398,27 +1398,27 @@ namespace telmeren.Ikelo
 
             // A null key makes UpdateElement receive null, and its handling of that is decided in
             // the base class.
-            UpdateElement(fooRoot, "LicenseKey", LicenseKey);
+            UpdateElement(configElement, "LicenseKey", LicenseKey);
 
-            UpdateElement(fooRoot, "HardwareID", HardwareID);
+            UpdateElement(configElement, "HardwareID", HardwareID);
 
             #endregion License Code
 
             #region Language
 
-            UpdateElement(fooRoot, "Language", Language.ToString());
+            UpdateElement(configElement, "Language", Language.ToString());
 
             #endregion Language
 
             #region Demo
 
-            UpdateElement(fooRoot, "Demo", Demo.ToString());
+            UpdateElement(configElement, "Demo", Demo.ToString());
 
             #endregion Demo
 
             #region StartUp Date
 
-            UpdateElement(fooRoot, "StartUpDate", LastStartUpDate.ToShortDateString());
+            UpdateElement(configElement, "StartUpDate", LastStartUpDate.ToShortDateString());
 
             #endregion StartUp Date
 
@@ -1426,20 +1426,20 @@ namespace telmeren.Ikelo
 
             // HardwareID and Language were already written above; writing them again with the same
             // value leaves the file unchanged.
-            UpdateElement(fooRoot, "HardwareID", HardwareID);
+            UpdateElement(configElement, "HardwareID", HardwareID);
 
-            UpdateElement(fooRoot, "Language", Language.ToString());
+            UpdateElement(configElement, "Language", Language.ToString());
 
-            UpdateElement(fooRoot, "DebugImageProcessing", DebugImageProcessing.ToString());
+            UpdateElement(configElement, "DebugImageProcessing", DebugImageProcessing.ToString());
 
-            UpdateElement(fooRoot, "MeasurementType", MeasurementType.ToString());
+            UpdateElement(configElement, "MeasurementType", MeasurementType.ToString());
             // This writes under xDoc.Root, not under the config element; the two are the same
             // element only while config is the document root.
             UpdateElement(xDoc.Root, "OnScreenKeyboard", OnScreenKeyboard.ToString());
 
-            UpdateElement(fooRoot, "LogLevel", LogLevel.ToString());
+            UpdateElement(configElement, "LogLevel", LogLevel.ToString());
 
-            UpdateElement(fooRoot, "Debug", Debug.ToString());
+            UpdateElement(configElement, "Debug", Debug.ToString());
 
 
             #endregion HardwareID
@@ -1461,7 +1461,7 @@ namespace telmeren.Ikelo
                     )
                 );
 
-                UpdateElement(fooRoot, wsElem);
+                UpdateElement(configElement, wsElem);
             }
             #endregion WeightScale
 
@@ -1469,23 +1469,23 @@ namespace telmeren.Ikelo
 
             if (RelaySwitch != null)
             {
-                UpdateElement(fooRoot, RelaySwitch.SaveToXml());
+                UpdateElement(configElement, RelaySwitch.SaveToXml());
             }
 
             if (CameraProperties != null)
-                UpdateElement(fooRoot, CameraProperties.SaveToXml());
+                UpdateElement(configElement, CameraProperties.SaveToXml());
 
             // rLeaf
 
             if(rLeaf != null)
             {
-                UpdateElement(fooRoot, rLeaf.SaveToXml());
+                UpdateElement(configElement, rLeaf.SaveToXml());
             }
             else
             {
                 // Unlike the relay switch, a null rLeaf removes its element so it is not read back
                 // on the next load.
-                fooRoot.Element("rLeaf")?.Remove();
+                configElement.Element("rLeaf")?.Remove();
             }
 
             #endregion Relay Switch
@@ -1517,7 +1517,7 @@ namespace telmeren.Ikelo
                         )
                     );
 
-                UpdateElement(fooRoot, xCamera);
+                UpdateElement(configElement, xCamera);
             }
 
             // When calibration is off the old CameraCalibration element stays in the file
@@ -1536,7 +1536,7 @@ namespace telmeren.Ikelo
                         )
                     );
 
-                UpdateElement(fooRoot, xCalibration);
+                UpdateElement(configElement, xCalibration);
             }
 
             #endregion Camera
@@ -1574,7 +1574,7 @@ namespace telmeren.Ikelo
                             )
                 );
 
-            UpdateElement(fooRoot, imageProcessing);
+            UpdateElement(configElement, imageProcessing);
 
             #endregion ImageProccessing
 
@@ -1585,7 +1585,7 @@ namespace telmeren.Ikelo
                 new XElement("Calibration", CalibrationPath)
                 );
 
-            UpdateElement(fooRoot, labproc);
+            UpdateElement(configElement, labproc);
 
             #endregion Labview Processing
         }
