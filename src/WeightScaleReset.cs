@@ -34,7 +34,7 @@ namespace telmeren.Ikelo
             // Five readings 250 ms apart, about 1.25 s in all, smooth out sway before the average
             // is used.
             int numMeasurements = 5;
-            MovingAverage movingAverageVoltage = new MovingAverage(5);
+            MovingAverage movingAverageVoltage = new MovingAverage(numMeasurements);
             for (int i = 0; i < numMeasurements; i++)
             {
                 movingAverageVoltage.AddValue(ws.GetVoltage());

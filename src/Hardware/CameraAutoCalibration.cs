@@ -111,7 +111,7 @@ namespace telmeren.Ikelo.Hardware
             catch
             {
                 // A version string that cannot be parsed also falls back to the default version.
-                logitechDriver = new System.Version(11, 5, 0, 1145); ;
+                logitechDriver = new System.Version(11, 5, 0, 1145);
             }
             nLogger.Debug("> logitech driver " + logitechDriver.ToString());
 

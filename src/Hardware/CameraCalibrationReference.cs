@@ -21,15 +21,13 @@ public class CameraCalibrationReference
             path = value;
             try
             {
-                Bitmap b = null;
                 // The decoded image needs its stream, so a copy is kept and the stream is closed
                 // with the decoded image; the file stays unlocked.
                 using (var input = new FileStream(path, FileMode.Open, FileAccess.Read))
                 using (var decoded = Image.FromStream(input))
                 {
-                    b = new Bitmap(decoded);
+                    logo = new Bitmap(decoded);
                 }
-                logo = b;
             }
             catch
             {

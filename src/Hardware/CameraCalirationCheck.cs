@@ -32,14 +32,14 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         get
         {
             var tmpimg = (Bitmap)imgLeft.Clone();
-            using var pen = new Pen(Color.Green, 2);
-            using var pen2 = new Pen(Color.Red, 2);
-            using var G = Graphics.FromImage(tmpimg);
+            using var referencePen = new Pen(Color.Green, 2);
+            using var foundPen = new Pen(Color.Red, 2);
+            using var graphics = Graphics.FromImage(tmpimg);
             var camRef = config.CameraCalibrationReferenceLeft;
             var logo = camRef.Logo;
 
-            G.DrawRectangle(pen2, CoorL.X, CoorL.Y, logo.Width, logo.Height);
-            G.DrawRectangle(pen, camRef.Center.X, camRef.Center.Y, logo.Width, logo.Height);
+            graphics.DrawRectangle(foundPen, CoorL.X, CoorL.Y, logo.Width, logo.Height);
+            graphics.DrawRectangle(referencePen, camRef.Center.X, camRef.Center.Y, logo.Width, logo.Height);
             return tmpimg;
         }
     }
@@ -49,14 +49,14 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         get
         {
             var tmpimg = (Bitmap)imgRight.Clone();
-            using var pen = new Pen(Color.Green, 2);
-            using var pen2 = new Pen(Color.Red, 2);
-            using var G = Graphics.FromImage(tmpimg);
+            using var referencePen = new Pen(Color.Green, 2);
+            using var foundPen = new Pen(Color.Red, 2);
+            using var graphics = Graphics.FromImage(tmpimg);
 
             var camRef = config.CameraCalibrationReferenceRight;
             var logo = camRef.Logo;
-            G.DrawRectangle(pen2, CoorR.X, CoorR.Y, logo.Width, logo.Height);
-            G.DrawRectangle(pen, camRef.Center.X, camRef.Center.Y, logo.Width, logo.Height);
+            graphics.DrawRectangle(foundPen, CoorR.X, CoorR.Y, logo.Width, logo.Height);
+            graphics.DrawRectangle(referencePen, camRef.Center.X, camRef.Center.Y, logo.Width, logo.Height);
             return tmpimg;
         }
     }
@@ -155,20 +155,20 @@ public class CameraCalirationCheck(ConfigFile config) : IDisposable
         imgLeft = camLeft.CaptureImage();
         System.Threading.Thread.Sleep(300);
         using var greyLeft = Grayscale.CommonAlgorithms.BT709.Apply(imgLeft);
-        var c0 = new ImageCorrelation(greyLeft);
-        c0.Apply(logoLeft);
-        coordL = c0.Coordinates;
-        rl = c0.Correlation;
+        var correlationLeft = new ImageCorrelation(greyLeft);
+        correlationLeft.Apply(logoLeft);
+        coordL = correlationLeft.Coordinates;
+        rl = correlationLeft.Correlation;
 
         camRight.Visible = false;
         System.Threading.Thread.Sleep(300);
         imgRight = camRight.CaptureImage();
         System.Threading.Thread.Sleep(300);
         using var greyRight = Grayscale.CommonAlgorithms.BT709.Apply(imgRight);
-        var c1 = new ImageCorrelation(greyRight);
-        c1.Apply(logoRight);
-        coordR = c1.Coordinates;
-        rr = c1.Correlation;
+        var correlationRight = new ImageCorrelation(greyRight);
+        correlationRight.Apply(logoRight);
+        coordR = correlationRight.Coordinates;
+        rr = correlationRight.Correlation;
     }
 
     public void Dispose()

@@ -26,7 +26,7 @@ namespace telmeren.Ikelo.Hardware
         public override double GetWeight()
         {
             int averageCount = 5;
-            MovingAverage movingAverage = new MovingAverage(5);
+            MovingAverage movingAverage = new MovingAverage(averageCount);
 
             for (int i = 0; i < averageCount; i++)
             {

@@ -57,21 +57,21 @@ public abstract class rLeaf : IDisposable
 
     public static rLeaf Parse(XElement x)
     {
-        var a = x.Attribute("Type");
-        if (a == null)
+        var typeAttribute = x.Attribute("Type");
+        if (typeAttribute == null)
         {
             throw new ArgumentException("rLeaf Type not specified");
         }
         // An unknown Type name throws from Enum.Parse. NONE and MQTT_LOCAL return null.
-        switch (Enum.Parse<rLeaf.Types>(a.Value))
+        switch (Enum.Parse<rLeaf.Types>(typeAttribute.Value))
         {
             case Types.MQTT:
                 return rLeafMqtt.Parse(x);
             case Types.SERIAL:
-                XAttribute c = x.Attribute("Port");
-                if (c == null)
+                XAttribute portAttribute = x.Attribute("Port");
+                if (portAttribute == null)
                     throw new ArgumentNullException("Serial rLeaf Port Number not specified");
-                return new rLeafSerial(byte.Parse(c.Value));
+                return new rLeafSerial(byte.Parse(portAttribute.Value));
             default:
                 return null;
         }

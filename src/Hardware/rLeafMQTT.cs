@@ -135,7 +135,7 @@ namespace telmeren.Ikelo.Hardware
         /// </summary>
         public static rLeafMqtt Parse(XElement x)
         {
-            var mqtt = new rLeafMqtt()
+            return new rLeafMqtt()
             {
                 UserID = x.Attribute("User")?.Value,
                 MqttServer = x.Attribute("MqttServer")?.Value,
@@ -143,8 +143,6 @@ namespace telmeren.Ikelo.Hardware
                 Password = x.Attribute("Password")?.Value,
                 rLeafID = x.Attribute("ID")?.Value
             };
-
-            return mqtt;
         }
 
         /// <summary>
@@ -178,17 +176,17 @@ namespace telmeren.Ikelo.Hardware
         {
             // Any preset not listed falls back to 50, the same as Medium. All eight motors get the
             // same value.
-            byte p = 50;
+            byte p = (byte)Presets.Medium;
             switch (preset)
             {
                 case Presets.Soft:
-                    p = 10;
+                    p = (byte)Presets.Soft;
                     break;
                 case Presets.Medium:
-                    p = 50;
+                    p = (byte)Presets.Medium;
                     break;
                 case Presets.Firm:
-                    p = 90;
+                    p = (byte)Presets.Firm;
                     break;
             }
 

@@ -9,7 +9,7 @@ namespace telmeren.Ikelo.Hardware
     /// </summary>
     public class rLeafSerial : rLeaf
     {
-        private telmeren.rLeaf.Serial.rLeaf hanbai;
+        private telmeren.rLeaf.Serial.rLeaf device;
 
         private readonly byte port;
 
@@ -22,31 +22,31 @@ namespace telmeren.Ikelo.Hardware
         {
             // Restarting releases the previous device and unhooks its handler, so one target can
             // never raise the event twice.
-            if (hanbai != null)
+            if (device != null)
             {
-                hanbai.TargetReached -= Hanbai_TargetReached;
-                hanbai.Dispose();
-                hanbai = null;
+                device.TargetReached -= Device_TargetReached;
+                device.Dispose();
+                device = null;
             }
 
             // Port 0 means no device. IsConnected then stays false and SendNewTargets does
             // nothing.
             if (port != 0)
             {
-                hanbai = new telmeren.rLeaf.Serial.rLeaf(new telmeren.Hardware.Serial.Arduino(port, 9600));
-                hanbai.TargetReached += Hanbai_TargetReached;
+                device = new telmeren.rLeaf.Serial.rLeaf(new telmeren.Hardware.Serial.Arduino(port, 9600));
+                device.TargetReached += Device_TargetReached;
             }
         }
 
         public byte Port => port;
 
-        protected void Hanbai_TargetReached(object sender, EventArgs e)
+        protected void Device_TargetReached(object sender, EventArgs e)
         {
             logger.Info("Target reached");
             OnTargetReached();
         }
 
-        public override bool IsConnected => hanbai != null && hanbai.IsConnencted;
+        public override bool IsConnected => device != null && device.IsConnencted;
 
         /// <summary>
         /// Leaves port at 0, so StartConnection never creates a device.
@@ -56,17 +56,17 @@ namespace telmeren.Ikelo.Hardware
         public override void SendNewTargets(telmeren.rLeaf.Serial.MotorValues targets)
         {
             // Targets are dropped without error until StartConnection has created a device.
-            if (hanbai != null)
+            if (device != null)
             {
                 logger.Info("rLeaf - Send new Targets");
-                hanbai.Targets = targets;
+                device.Targets = targets;
             }
         }
 
         public override void Dispose()
         {
-            if (hanbai != null)
-                hanbai.Dispose();
+            if (device != null)
+                device.Dispose();
         }
 
         internal override XElement SaveToXml()
@@ -79,17 +79,17 @@ namespace telmeren.Ikelo.Hardware
         public override void SetPreset(Presets preset)
         {
             // Same mapping as the MQTT rig. Unknown presets fall back to 50.
-            byte p = 50;
+            byte p = (byte)Presets.Medium;
             switch (preset)
             {
                 case Presets.Soft:
-                    p = 10;
+                    p = (byte)Presets.Soft;
                     break;
                 case Presets.Medium:
-                    p = 50;
+                    p = (byte)Presets.Medium;
                     break;
                 case Presets.Firm:
-                    p = 90;
+                    p = (byte)Presets.Firm;
                     break;
             }
 
