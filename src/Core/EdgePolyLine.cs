@@ -1,6 +1,6 @@
 using System;
 
-// Matreix library
+// Maths library
 using telmeren.Math;
 using telmeren.Math.Numerics.Interpolation;
 

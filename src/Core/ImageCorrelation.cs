@@ -59,7 +59,7 @@ namespace telmeren.Ikelo.Core
         {
             this.sample = sample;
 
-            Object imgArray = ImageTools.ToByteArray((Bitmap)image);
+            Object imgArray = ImageTools.ToByteArray(image);
             Object patternArray = ImageTools.ToByteArray(sample);
             int[] imax = new int[2];
 

@@ -34,7 +34,7 @@ namespace telmeren.Ikelo.Core
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            res[y * width + x] = (byte)*ptrSrc;
+                            res[y * width + x] = *ptrSrc;
                             ptrSrc++;
                         }
 
@@ -58,7 +58,7 @@ namespace telmeren.Ikelo.Core
                         // the grey value of a grey image.
                         for (int x = 0; x < width; x++)
                         {
-                            res[y * width + x] = (byte)*ptrSrc;
+                            res[y * width + x] = *ptrSrc;
                             ptrSrc += 3;
                         }
 
@@ -98,7 +98,7 @@ namespace telmeren.Ikelo.Core
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            res[y, x] = (byte)*ptrSrc;
+                            res[y, x] = *ptrSrc;
                             ptrSrc++;
                         }
 
@@ -119,7 +119,7 @@ namespace telmeren.Ikelo.Core
                     {
                         for (int x = 0; x < width; x++)
                         {
-                            res[y, x] = (byte)*ptrSrc;
+                            res[y, x] = *ptrSrc;
                             ptrSrc += 3;
                         }
                         ptrSrc += srcData.Stride - 3 * srcData.Width;

@@ -71,7 +71,7 @@ namespace telmeren.Ikelo.Core
             string frontRight = Path.Combine(tempFolder, "FrontRight.bmp");
             string sideLeft = Path.Combine(tempFolder, "SideLeft.bmp");
             string calibration = Path.Combine(tempFolder, "calibration.cal");
-            File.Copy(m.CalibrationFile, Path.Combine(calibration), true);
+            File.Copy(m.CalibrationFile, calibration, true);
             m.ImageFrontLeftEdge.Save(frontLeft);
             m.ImageFrontRightEdge.Save(frontRight);
             m.ImageSideLeftEdge.Save(sideLeft);
