@@ -120,15 +120,15 @@ namespace telmeren.Ikelo.Data
         /// </summary>
         protected virtual void Parse_Version_0(XDocument xDoc)
         {
-            XElement ee;
+            XElement element;
 
             programName = xDoc.Element("Data").Element("Measurement").Element("ProgramName").Value;
             programVersion = xDoc.Element("Data").Element("Measurement").Element("ProgramVersion").Value;
             labviewVersion = xDoc.Element("Data").Element("Measurement").Element("LabviewVersion").Value;
-            ee = xDoc.Element("Data").Element("Measurement").Element("Error");
-            if (ee != null) error = Boolean.Parse(ee.Value);
-            ee = xDoc.Element("Data").Element("Measurement").Element("Remark");
-            if (ee != null) remark = ee.Value;
+            element = xDoc.Element("Data").Element("Measurement").Element("Error");
+            if (element != null) error = Boolean.Parse(element.Value);
+            element = xDoc.Element("Data").Element("Measurement").Element("Remark");
+            if (element != null) remark = element.Value;
 
             XElement header = xDoc.Element("Data").Element("Client");
             client.FirstName = header.Element("FirstName").Value;
@@ -189,15 +189,15 @@ namespace telmeren.Ikelo.Data
         /// </summary>
         protected virtual void Parse_Version_1(XDocument xDoc)
         {
-            XElement ee;
+            XElement element;
 
             programName = xDoc.Element("Data").Element("Measurement").Element("ProgramName").Value;
             programVersion = xDoc.Element("Data").Element("Measurement").Element("ProgramVersion").Value;
             labviewVersion = xDoc.Element("Data").Element("Measurement").Element("LabviewVersion").Value;
-            ee = xDoc.Element("Data").Element("Measurement").Element("Error");
-            if (ee != null) error = Boolean.Parse(ee.Value);
-            ee = xDoc.Element("Data").Element("Measurement").Element("Remark");
-            if (ee != null) remark = ee.Value;
+            element = xDoc.Element("Data").Element("Measurement").Element("Error");
+            if (element != null) error = Boolean.Parse(element.Value);
+            element = xDoc.Element("Data").Element("Measurement").Element("Remark");
+            if (element != null) remark = element.Value;
 
             XElement header = xDoc.Element("Data").Element("Client");
             client.FirstName = header.Element("FirstName").Value;
@@ -246,22 +246,22 @@ namespace telmeren.Ikelo.Data
         /// </summary>
         protected virtual void Parse_Version_2(XDocument xDoc)
         {
-            XElement ee;
+            XElement element;
 
             programName = xDoc.Element("Data").Element("Measurement").Element("ProgramName").Value;
             programVersion = xDoc.Element("Data").Element("Measurement").Element("ProgramVersion").Value;
             labviewVersion = xDoc.Element("Data").Element("Measurement").Element("LabviewVersion").Value;
-            ee = xDoc.Element("Data").Element("Measurement").Element("Error");
-            if (ee != null) error = Boolean.Parse(ee.Value);
-            ee = xDoc.Element("Data").Element("Measurement").Element("Checked");
-            if (ee != null)
-                checkFlag = Boolean.Parse(ee.Value);
-            ee = xDoc.Element("Data").Element("Measurement").Element("Special");
-            if (ee != null)
-                special = Boolean.Parse(ee.Value);
+            element = xDoc.Element("Data").Element("Measurement").Element("Error");
+            if (element != null) error = Boolean.Parse(element.Value);
+            element = xDoc.Element("Data").Element("Measurement").Element("Checked");
+            if (element != null)
+                checkFlag = Boolean.Parse(element.Value);
+            element = xDoc.Element("Data").Element("Measurement").Element("Special");
+            if (element != null)
+                special = Boolean.Parse(element.Value);
 
-            ee = xDoc.Element("Data").Element("Measurement").Element("Remark");
-            if (ee != null) remark = ee.Value;
+            element = xDoc.Element("Data").Element("Measurement").Element("Remark");
+            if (element != null) remark = element.Value;
 
             XElement header = xDoc.Element("Data").Element("Client");
             client.FirstName = header.Element("FirstName").Value;

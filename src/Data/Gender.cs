@@ -57,12 +57,12 @@ namespace telmeren.Ikelo.Data
         #region getValues()
         public static List<Gender> getValues()
         {
-            List<Gender> la = new List<Gender>();
+            List<Gender> genders = new List<Gender>();
             foreach (object o in Enum.GetValues(typeof(Values)))
             {
-                la.Add(new Gender((Values)o));
+                genders.Add(new Gender((Values)o));
             }
-            return la;
+            return genders;
         }
         #endregion
 

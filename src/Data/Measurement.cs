@@ -62,8 +62,6 @@ namespace telmeren.Ikelo.Data
 
             public Info(string fileName, Core.Client client, DateTime measurementDate, bool error)
             {
-                Errors = false;
-
                 mFileName = fileName;
                 mMeasurementDate = measurementDate;
                 Errors = error;
@@ -77,8 +75,6 @@ namespace telmeren.Ikelo.Data
             /// </summary>
             public Info(string fileName, DataFile dataXml)
             {
-                Errors = false;
-
                 mFileName = fileName;
                 mMeasurementDate = dataXml.DateCreated;
                 Errors = dataXml.Error;
@@ -803,9 +799,7 @@ namespace telmeren.Ikelo.Data
                 dataFile = new(tmp + "\\data.xml");
 
                 // create info and return
-                Info info = new(fileName, dataFile);
-
-                return info;
+                return new Info(fileName, dataFile);
             }
             finally
             {
@@ -1045,10 +1039,10 @@ namespace telmeren.Ikelo.Data
         /// Save calls this only when no file exists at FileName. AddFile throws if an entry with
         /// the same name is already in the archive.
         /// </summary>
-        private void SaveZip(string FileName)
+        private void SaveZip(string archiveFileName)
         {
             // open zip
-            using (ZipFile zip = new ZipFile(FileName))
+            using (ZipFile zip = new ZipFile(archiveFileName))
             {
                 if (!Directory.Exists(extractToFolder)) Directory.CreateDirectory(extractToFolder);
 

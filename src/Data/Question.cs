@@ -87,7 +87,7 @@ namespace telmeren.Ikelo.Data
             // A missing attribute or element throws, as does a bad Index or an unknown Type name,
             // which is matched case-sensitively. An empty Values element gives one empty value,
             // not an empty array.
-            Question question = new()
+            return new Question()
             {
                 Index = int.Parse(x.Attribute("Index").Value),
                 Type = (Types)System.Enum.Parse(typeof(Types), x.Attribute("Type").Value),
@@ -95,7 +95,6 @@ namespace telmeren.Ikelo.Data
                 Values = x.Element("Values").Value.Split('|'),
                 Answer = x.Element("Answer").Value
             };
-            return question;
         }
     }
 }
