@@ -55,7 +55,7 @@ namespace telmeren.Ikelo.Controls
         {
             float max = 75f;
             float med = 50f;
-            float min = 00f;
+            float min = 0f;
 
             if (current >= max)
             {
@@ -80,16 +80,16 @@ namespace telmeren.Ikelo.Controls
             base.OnPaint(e);
 
             float angle = getAngleFromValue();
-            using Bitmap b = new Bitmap(pointer.Width, pointer.Height);
-            using Graphics t = Graphics.FromImage(b);
-            t.TranslateTransform(pointer.Width / 2f, pointer.Height / 2f);
-            t.RotateTransform(angle);
-            t.TranslateTransform(-pointer.Width / 2f, -pointer.Height / 2f);
+            using Bitmap tmp = new Bitmap(pointer.Width, pointer.Height);
+            using Graphics graph = Graphics.FromImage(tmp);
+            graph.TranslateTransform(pointer.Width / 2f, pointer.Height / 2f);
+            graph.RotateTransform(angle);
+            graph.TranslateTransform(-pointer.Width / 2f, -pointer.Height / 2f);
             // Drawn at its size in pixels, whatever its resolution.
-            t.DrawImage(pointer, 0, 0, pointer.Width, pointer.Height);
+            graph.DrawImage(pointer, 0, 0, pointer.Width, pointer.Height);
             // The dial is drawn first so the rotated pointer lands on top of it.
             e.Graphics.DrawImage(this.dial, new Point(0, 0));
-            e.Graphics.DrawImage(b, new Point(0, 0));
+            e.Graphics.DrawImage(tmp, new Point(0, 0));
         }
 
         private void timer_Tick(object sender, System.EventArgs e)

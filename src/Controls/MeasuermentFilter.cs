@@ -45,10 +45,7 @@ namespace telmeren.Ikelo.Controls
                     switch (col)
                     {
                         case 2:
-                            int a = asc ? 1 : -1;
-
-                            retval = int.Parse(((ListViewItem)x).SubItems[col].Text);
-                            retval = a * retval.CompareTo(int.Parse(((ListViewItem)y).SubItems[col].Text));
+                            retval = (asc ? 1 : -1) * int.Parse(((ListViewItem)x).SubItems[col].Text).CompareTo(int.Parse(((ListViewItem)y).SubItems[col].Text));
                             break;
                         case 4:
                             retval = (asc ? 1 : -1) * DateTime.Parse(((ListViewItem)x).SubItems[col].Text).CompareTo(DateTime.Parse(((ListViewItem)y).SubItems[col].Text));
@@ -75,13 +72,13 @@ namespace telmeren.Ikelo.Controls
             set 
             {
                 // Rebuilds the list only when the value actually changes.
-                if (value != isVisibeErrors)
+                if (value != isVisibleErrors)
                 {
-                    isVisibeErrors = value;
+                    isVisibleErrors = value;
                     this.updateListView();
                 }
             }
-            get { return isVisibeErrors; }
+            get { return isVisibleErrors; }
         }
 
         public delegate void SelectedMeasurementChangedEventHandler(object sender, EventArgs e);
@@ -96,7 +93,7 @@ namespace telmeren.Ikelo.Controls
         {
             // A column is hidden by giving it zero width, so visibility is read back from the
             // width.
-            get { return listView.Columns[2].Width == 0 ? false : true; }
+            get { return listView.Columns[2].Width != 0; }
             set
             {
                 listView.Columns[2].Width =  value ? 100 : 0;
@@ -109,7 +106,7 @@ namespace telmeren.Ikelo.Controls
 
         public bool IsVisibleColSex
         {
-            get { return listView.Columns[3].Width == 0 ? false : true; }
+            get { return listView.Columns[3].Width != 0; }
             set
             {
                 listView.Columns[3].Width = value ? 40 : 0;
@@ -119,7 +116,7 @@ namespace telmeren.Ikelo.Controls
 
         public bool IsVisibleColAddress
         {
-            get { return listView.Columns[1].Width == 0 ? false : true; }
+            get { return listView.Columns[1].Width != 0; }
             set
             {
                 listView.Columns[1].Width = value ? 200: 0;
@@ -144,7 +141,7 @@ namespace telmeren.Ikelo.Controls
         }
 
 
-        private bool isVisibeErrors = true;
+        private bool isVisibleErrors = true;
         private static NLog.Logger nLogger = NLog.LogManager.GetCurrentClassLogger();
         /// <summary>
         /// Lower date bound used by ClearFilter: one year before the moment this control was
@@ -163,8 +160,7 @@ namespace telmeren.Ikelo.Controls
                     return null;
                     try
                     {
-                        Measurement retVal = new Data.Measurement(((Data.Measurement.Info)this.listView.SelectedItems[0].Tag).FileName);
-                        return retVal;
+                        return new Data.Measurement(((Data.Measurement.Info)this.listView.SelectedItems[0].Tag).FileName);
                     }
                     catch
                     {
@@ -370,7 +366,7 @@ namespace telmeren.Ikelo.Controls
         {
             this.OnSelectedMeasurementChanged();
         }
-        private void ListsClients_KeyDown(object sender, KeyEventArgs e)
+        private void listView_KeyDown(object sender, KeyEventArgs e)
         {
             if (e.KeyCode == Keys.Delete)
             {
@@ -462,7 +458,7 @@ namespace telmeren.Ikelo.Controls
             }
         }
 
-        private void ListClients_VisibleChanged(object sender, EventArgs e)
+        private void MeasuermentFilter_VisibleChanged(object sender, EventArgs e)
         {
             // Filters are reset every time the control becomes visible.
             if (Visible)

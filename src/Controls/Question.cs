@@ -31,25 +31,25 @@ namespace telmeren.Ikelo.Controls
             // CheckBox case uses it.
             int rows = (int)System.Math.Ceiling(q.Values.Length / (double)columns);
 
-            TableLayoutPanel t = new TableLayoutPanel();
-            t.AutoSize = true;
-            t.Margin = new Padding(0);
-            t.Padding = new Padding(0);
+            TableLayoutPanel table = new TableLayoutPanel();
+            table.AutoSize = true;
+            table.Margin = new Padding(0);
+            table.Padding = new Padding(0);
 
             switch (q.Type)
             {
                 case Data.Question.Types.RadioButton:
-                    tableLayoutPanel1.Controls.Add(t, 1, 0);
+                    tableLayoutPanel1.Controls.Add(table, 1, 0);
                     foreach (var s in q.Values)
                     {
                         var c = new RadioButton();
                         c.Text = s;
-                        c.CheckedChanged += R_CheckedChanged;
+                        c.CheckedChanged += RadioButton_CheckedChanged;
                         // The handler is attached first, so this writes the same text back to
                         // q.Answer.
                         if (s == q.Answer) c.Checked = true;
                         // Fills row by row: k=0 goes to (0,0), k=1 to (1,0), k=2 to (0,1).
-                        t.Controls.Add(c, k % columns, k / columns);
+                        table.Controls.Add(c, k % columns, k / columns);
                         k++;
                     }
 
@@ -64,14 +64,14 @@ namespace telmeren.Ikelo.Controls
                     tableLayoutPanel1.Controls.Add(cmb, 1, 0);
                     break;
                 case Data.Question.Types.CheckBox:
-                    tableLayoutPanel1.Controls.Add(t, 1, 0);
-                    t.ColumnCount = columns;
-                    t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-                    t.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
-                    t.RowCount = rows;
-                    t.RowStyles.Clear();
+                    tableLayoutPanel1.Controls.Add(table, 1, 0);
+                    table.ColumnCount = columns;
+                    table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
+                    table.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 50));
+                    table.RowCount = rows;
+                    table.RowStyles.Clear();
                     for (int i = 0; i < rows; i++)
-                        t.RowStyles.Add(new RowStyle(SizeType.AutoSize));
+                        table.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 
                     // Checkbox answers are stored as one '|'-separated string. A null Answer
                     // throws here.
@@ -83,11 +83,11 @@ namespace telmeren.Ikelo.Controls
                         c.Margin = new Padding(3, 0, 0, 0);
                         c.Padding = new Padding(0);
                         c.Anchor = AnchorStyles.Left;
-                        c.CheckedChanged += R_CheckedChanged1;
-                        // This fires R_CheckedChanged1. Its Contains check keeps the value from
-                        // being added twice.
+                        c.CheckedChanged += CheckBox_CheckedChanged;
+                        // This fires CheckBox_CheckedChanged. Its Contains check keeps the value
+                        // from being added twice.
                         if (Array.IndexOf(answers, s) >= 0) c.Checked = true;
-                        t.Controls.Add(c, k % columns, k / columns);
+                        table.Controls.Add(c, k % columns, k / columns);
                         k++;
                     }
                     break;
@@ -98,7 +98,7 @@ namespace telmeren.Ikelo.Controls
         /// Rebuilds the '|' list after a toggle. Starting from an empty Answer, checking "a" splits
         /// to [""], joins to "|a" and trims to "a".
         /// </summary>
-        private void R_CheckedChanged1(object sender, EventArgs e)
+        private void CheckBox_CheckedChanged(object sender, EventArgs e)
         {
             var c = sender as System.Windows.Forms.CheckBox;
             var tags = new List<string>(question.Answer.Split('|'));
@@ -124,7 +124,7 @@ namespace telmeren.Ikelo.Controls
             question.Answer = c.Text;
         }
 
-        private void R_CheckedChanged(object sender, EventArgs e)
+        private void RadioButton_CheckedChanged(object sender, EventArgs e)
         {
             var c = sender as RadioButton;
             // Unchecking also raises this event. Only the newly checked button writes, so Answer

@@ -67,15 +67,15 @@ namespace telmeren.Ikelo.Controls
 
         private void LayoutQuestions()
         {
-            foreach (var control in flowLayoutPanel1.Controls)
-                ((Control)control).Width = flowLayoutPanel1.Width - 1;
+            foreach (Control control in flowLayoutPanel1.Controls)
+                control.Width = flowLayoutPanel1.Width - 1;
 
             // The first pass can make the scrollbar appear. Narrowing by its width keeps the rows
             // from needing horizontal scroll.
             if (flowLayoutPanel1.VerticalScroll.Visible == true)
             {
-                foreach (var control in flowLayoutPanel1.Controls)
-                    ((Control)control).Width = flowLayoutPanel1.Width - 1 - SystemInformation.VerticalScrollBarWidth;
+                foreach (Control control in flowLayoutPanel1.Controls)
+                    control.Width = flowLayoutPanel1.Width - 1 - SystemInformation.VerticalScrollBarWidth;
             }
 
             Invalidate();

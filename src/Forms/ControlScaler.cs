@@ -19,8 +19,8 @@ namespace telmeren.Ikelo.Forms
             this.originalResolution = originalResolution;
             this.newResolution = newResolution;
 
-            double rw = (double)newResolution.Width / (double)originalResolution.Width;
-            double rh = (double)newResolution.Height / (double)originalResolution.Height;
+            double rw = (double)newResolution.Width / originalResolution.Width;
+            double rh = (double)newResolution.Height / originalResolution.Height;
             // Takes the axis ratio closest to 1. For example, 1920x1080 to 1280x1024 gives rw
             // 0.667 and rh 0.948, so 0.948 is used.
             ratio = System.Math.Abs(rw - 1) < System.Math.Abs(rh - 1) ? rw : rh;
@@ -41,20 +41,20 @@ namespace telmeren.Ikelo.Forms
             {
                 // Children are positioned relative to their parent, so they are scaled from the
                 // origin. Only direct children are handled.
-                foreach (Control c1 in c.Controls)
+                foreach (Control child in c.Controls)
                 {
-                    c1.Width = (int)(c1.Width * ratio);
-                    c1.Height = (int)(c1.Height * ratio);
-                    c1.Left = (int)(c1.Left * ratio);
-                    c1.Top = (int)(c1.Top * ratio);
+                    child.Width = (int)(child.Width * ratio);
+                    child.Height = (int)(child.Height * ratio);
+                    child.Left = (int)(child.Left * ratio);
+                    child.Top = (int)(child.Top * ratio);
 
-                    c1.Font = new Font(c1.Font.Name, (float)( ratio) * c1.Font.SizeInPoints, c1.Font.Style);
+                    child.Font = new Font(child.Font.Name, (float)ratio * child.Font.SizeInPoints, child.Font.Style);
                 }
             }
 
             // Scaled after the children, so a child that takes its font from this control is not
             // scaled twice.
-            c.Font = new Font(c.Font.Name, (float)(ratio) * c.Font.SizeInPoints, c.Font.Style);
+            c.Font = new Font(c.Font.Name, (float)ratio * c.Font.SizeInPoints, c.Font.Style);
         }
     }
 }

@@ -25,7 +25,7 @@ namespace telmeren.Ikelo.Forms
             resources.ApplyResources(this.lblMessage, "lblMessage");
             this.lblMessage.ForeColor = System.Drawing.Color.White;
             this.lblMessage.Name = "lblMessage";
-            this.lblMessage.Resize += new System.EventHandler(this.info_Resize);
+            this.lblMessage.Resize += new System.EventHandler(this.lblMessage_Resize);
 
             resources.ApplyResources(this.btnYes, "btnYes");
             this.btnYes.BackColor = System.Drawing.Color.FromArgb(80, 80, 80);

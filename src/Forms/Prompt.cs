@@ -38,7 +38,7 @@ namespace telmeren.Ikelo.Forms
         /// than its MinimumSize (room for both buttons), and the buttons sit 20 px above the bottom
         /// edge. Yes and No stand 6 px apart about the centre.
         /// </summary>
-        private void info_Resize(object sender, EventArgs e)
+        private void lblMessage_Resize(object sender, EventArgs e)
         {
             this.Width = System.Math.Max(lblMessage.Width + 30, MinimumSize.Width);
             this.Height = 130 + lblMessage.Height;
@@ -62,10 +62,10 @@ namespace telmeren.Ikelo.Forms
 
         public static DialogResult Show(string message, PromptButton buttons)
         {
-            using Prompt error = new Prompt(message, buttons);
+            using Prompt prompt = new Prompt(message, buttons);
             // Blocks until a button closes the form. The result is Yes, No or OK, as set on each
             // button.
-            return error.ShowDialog();
+            return prompt.ShowDialog();
         }
     }
 
