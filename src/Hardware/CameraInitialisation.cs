@@ -22,11 +22,11 @@ public class CameraInitialisation
     protected CameraLeft settingsLeft;
     protected CameraRight settingsRight;
 
-    public CameraInitialisation(VideoSourceControl camLeft, VideoSourceControl camRight, CameraLeft settingsLeft, CameraRight settingsRight)
+    public CameraInitialisation(VideoSourceControl camLeft, VideoSourceControl camRight, CameraLeft settingLeft, CameraRight settingsRight)
     {
         this.camLeft = camLeft;
         this.camRight = camRight;
-        this.settingsLeft = settingsLeft;
+        this.settingsLeft = settingLeft;
         this.settingsRight = settingsRight;
     }
 
